@@ -13,7 +13,7 @@ namespace BooUpdater
 			: base (configuration)
 		{
 			Collector = new ReplacementCollector(tabSize);
-			Resolver = new BooUpdater.Resolver();
+			Resolver = new Resolver();
 			LanguageTraits = traits;
 		}
 		

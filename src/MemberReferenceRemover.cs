@@ -71,7 +71,7 @@ namespace BooUpdater
 			var varName = UniqueNameProvider.Instance.MakeName(node.Name, firstArgument.LexicalInfo.Line, firstArgument.LexicalInfo.Column);
 			// The first argument becomes "var name = arg"; each later argument is split off after
 			// the previous one with a statement separator.
-			UpdateCollector.Insert(firstArgument.SourcePosition(), LanguageTraits.VarDeclaration + varName + " = ", node.LexicalInfo);
+			UpdateCollector.Insert(firstArgument.FindExpressionRoot().SourcePosition(), LanguageTraits.VarDeclaration + varName + " = ", node.LexicalInfo);
 			var previousStatementStart = ExpressionStatementStartFor(node);
 			foreach (var argument in invocation.Arguments.Skip(1))
 			{

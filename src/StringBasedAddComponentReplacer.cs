@@ -68,17 +68,17 @@ namespace BooUpdater
 
             if (isGeneric)
             {
-                UpdateCollector.Insert(arg.SourcePosition(), BooUpdater.UpdatingUnityScript ? "this" : "self", arg.LexicalInfo);
+                UpdateCollector.Insert(arg.FindExpressionRoot().SourcePosition(), BooUpdater.UpdatingUnityScript ? "this" : "self", arg.LexicalInfo);
             }
             else
             {
                 // Spans from the start of the root to the end of the receiver, covering the whole
                 // receiver text that gets moved.
                 var length = potentialCtor.EndSourceLocation.Column - root.LexicalInfo.Column;
-                UpdateCollector.Move(root.LexicalInfo.SourceRangeWithLength(length), arg.SourcePosition(), arg.LexicalInfo);
+                UpdateCollector.Move(root.LexicalInfo.SourceRangeWithLength(length), arg.FindExpressionRoot().SourcePosition(), arg.LexicalInfo);
             }
 
-            UpdateCollector.Insert(arg.SourcePosition(), ", \"" + root.LexicalInfo + "\", ", arg.LexicalInfo);
+            UpdateCollector.Insert(arg.FindExpressionRoot().SourcePosition(), ", \"" + root.LexicalInfo + "\", ", arg.LexicalInfo);
         }
 
         bool UpdateResolvedComponentType(MethodInvocationExpression node, StringBasedMethodReplacerConfig config)

@@ -92,6 +92,10 @@ namespace UnityEngine
 		{
 		}
 
+		public void Move(float x)
+		{
+		}
+
 		[Obsolete("Transform.childCountOld has been deprecated. Use Transform.GetChildCount() instead. (UnityUpgradable)", true)]
 		public int childCountOld { get { return 0; } }
 

@@ -1,0 +1,20 @@
+namespace APIUpdater.Framework.Core
+{
+	public class SourceFile
+	{
+		public SourceFile(string fileName, string contents)
+		{
+			FileName = fileName;
+			Contents = contents;
+		}
+
+		public string FileName { get; private set; }
+
+		public string Contents { get; set; }
+
+		public override string ToString()
+		{
+			return FileName;
+		}
+	}
+}

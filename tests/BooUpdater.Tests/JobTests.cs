@@ -1,0 +1,124 @@
+using APIUpdater.Framework.Configuration;
+using APIUpdater.Framework.Core;
+using Xunit;
+using static BooUpdaterTests.Scripts;
+
+namespace BooUpdaterTests
+{
+	/// <summary>
+	/// One test a job: each configured kind of change, run through the updater on a whole script.
+	/// </summary>
+	public class JobTests
+	{
+		[Fact]
+		public void UpdateScriptsReturnsOnlyChangedFilesAndLogsErrors()
+		{
+			var configuration = new ConfigurationProvider();
+			configuration.PropertiesToReplace.Add(RigidbodyGetter);
+			var changed = new SourceFile("Changed.boo", Header + "        rigidbody.mass = 2\n        missing.mass = 2\n");
+			SourceFile[] updated = null;
+
+			var log = ErrorOutput(() => updated = Run(configuration, new SourceFile("Blank.boo", "  \n"), new SourceFile("Same.boo", Header + "        transform.Rotate(5)\n"), changed));
+
+			var file = Assert.Single(updated);
+			Assert.Equal("Changed.boo", file.FileName);
+			Assert.Equal(Header + "        GetComponent[of Rigidbody]().mass = 2\n        missing.mass = 2\n", file.Contents);
+			Assert.Contains("Changed.boo(6,9): BCE0005: Unknown identifier: 'missing'.", log);
+			Assert.Contains("Failed to resolve 'missing' expression", log);
+			Assert.DoesNotContain("(UnityUpgradable)", log);
+		}
+
+		[Fact]
+		public void MoveToNamespaceQualifiesTheTypeAndDropsTheUnusedImport()
+		{
+			var text = "import UnityEngine\nimport UnityEngine.Old\n\nclass Player(MonoBehaviour):\n    tracker as Tracker\n    def Update():\n        t as Tracker = Tracker()\n";
+
+			var updated = Update(text, c => c.MoveToNamespace.Add(new MoveToNamespaceConfig { Source = new TypeReferenceSpec(null, "UnityEngine.Old", "Tracker"), Target = "UnityEngine" }));
+
+			Assert.Equal("import UnityEngine\n\nclass Player(MonoBehaviour):\n    tracker as UnityEngine.Tracker\n    def Update():\n        t as UnityEngine.Tracker = UnityEngine.Tracker()\n", updated);
+		}
+
+		[Fact]
+		public void DeprecatedComponentPropertyGetterBecomesGetComponent()
+		{
+			var updated = Update(Header + "        rigidbody.mass = 2\n", c => c.PropertiesToReplace.Add(RigidbodyGetter));
+
+			Assert.Equal(Header + "        GetComponent[of Rigidbody]().mass = 2\n", updated);
+		}
+
+		[Fact]
+		public void MemberReferencesAreReplaced()
+		{
+			var text = Header + "        transform.RotateOld(5)\n        Application.LoadLevel(\"Main\")\n        active = gameObject.GetActive()\n        children = transform.childCountOld\n        transform.ResetOld()\n";
+
+			var updated = Update(text, c =>
+			{
+				c.MemberReferencesToReplace.Add(Replacement(Method("UnityEngine.Transform", "RotateOld", "System.Single"), Method("UnityEngine.Transform", "Rotate", "System.Single")));
+				c.MemberReferencesToReplace.Add(Replacement(Method("UnityEngine.Application", "LoadLevel", "System.String"), Method("UnityEngine.SceneManagement.SceneManager", "LoadScene", "System.String")));
+				c.MemberReferencesToReplace.Add(Replacement(Method("UnityEngine.GameObject", "GetActive"), new MemberReferenceSpec("UnityEngine.GameObject".ParseType(), "activeSelf")));
+				c.MemberReferencesToReplace.Add(Replacement(new MemberReferenceSpec("UnityEngine.Transform".ParseType(), "childCountOld"), Method("UnityEngine.Transform", "GetChildCount")));
+				c.MemberReferencesToReplace.Add(Replacement(Method("UnityEngine.Transform", "ResetOld"), Method("UnityEngine.Extensions.TransformExtensions", "Reset", "UnityEngine.Transform")));
+			});
+
+			Assert.Equal("import UnityEngine.Extensions\n" + Header + "        transform.Rotate(5)\n        UnityEngine.SceneManagement.SceneManager.LoadScene(\"Main\")\n        active = gameObject.activeSelf\n        children = transform.GetChildCount()\n        transform.Reset()\n", updated);
+		}
+
+		[Fact]
+		public void MethodIsRetargetedOntoItsFirstArgument()
+		{
+			var updated = Update(Header + "        gameObject.SampleAnimation(clip, 1)\n", c => c.MethodRetargets.Add(Replacement(Method("UnityEngine.GameObject", "SampleAnimation", "UnityEngine.AnimationClip", "System.Single"), Method("UnityEngine.AnimationClip", "SampleAnimation", "UnityEngine.GameObject", "System.Single"))));
+
+			Assert.Equal(Header + "        clip.SampleAnimation(gameObject, 1)\n", updated);
+		}
+
+		[Fact]
+		public void TypeReferencesAreReplaced()
+		{
+			var text = "import UnityEngine\n\nclass Player(MonoBehaviour):\n    widget as OldWidget\n    def Update(p as OldWidget):\n        x as OldWidget = OldWidget()\n        c = GetComponent[of OldWidget]()\n        t = typeof(OldWidget)\n";
+
+			var updated = Update(text, c => c.TypesToReplace.Add(new TypeReplacementConfig { Source = "UnityEngine.OldWidget".ParseType(), Target = "UnityEngine.Widget".ParseType() }));
+
+			Assert.Equal(text.Replace("OldWidget", "Widget"), updated);
+		}
+
+		[Fact]
+		public void StringBasedAddComponentIsMadeGenericOrRedirected()
+		{
+			var text = Header + "        gameObject.AddComponent(\"Rigidbody\")\n        gameObject.AddComponent(name.Trim())\n";
+
+			var updated = Update(text, c => c.StringBasedMethodsToReplace.Add(new StringBasedMethodReplacerConfig { Source = Method("UnityEngine.GameObject", "AddComponent", "System.String") }));
+
+			Assert.Equal(Header + "        gameObject.AddComponent[of Rigidbody]()\n        UnityEngine.Internal.APIUpdaterRuntimeHelpers.AddComponent(gameObject, \"Player.boo(6,9)\", name.Trim())\n", updated);
+		}
+
+		[Fact]
+		public void RemovedMemberKeepsReceiverAndArgumentsAsAssignments()
+		{
+			var updated = Update(Header + "        gameObject.Legacy(Mathf.Abs(count))\n", c => c.MemberReferencesToRemove.Add(new MemberReferenceRemovalConfig { Source = Method("UnityEngine.GameObject", "Legacy", "System.Int32") }));
+
+			Assert.Equal(Header + "        Legacy_5_20 = gameObject\n        Legacy_5_36 = Mathf.Abs(count)\n", updated);
+		}
+
+		[Fact]
+		public void SignatureChangeDeletesPlainArgumentsAndHoistsOthers()
+		{
+			var text = Header + "        transform.Move(1, 2)\n        transform.Move(1, Mathf.Abs(count))\n";
+
+			var updated = Update(text, c => c.MethodSignatureChanges.Add(new MethodSignatureChangeConfig { Source = Method("UnityEngine.Transform", "Move", "System.Single", "System.Single"), Removals = new[] { 1 } }));
+
+			Assert.Equal(Header + "        transform.Move(1)\n        Move_6_36 = Mathf.Abs(count)\n        transform.Move(1)\n", updated);
+		}
+
+		[Fact]
+		public void ForcedUpdateRoundRunsAnotherPass()
+		{
+			var updated = Update(Header + "        gameObject.AddComponent(\"OldWidget\")\n", c =>
+			{
+				c.StringBasedMethodsToReplace.Add(new StringBasedMethodReplacerConfig { Source = Method("UnityEngine.GameObject", "AddComponent", "System.String"), ForceUpdateRound = true });
+				c.TypesToReplace.Add(new TypeReplacementConfig { Source = "UnityEngine.OldWidget".ParseType(), Target = "UnityEngine.Widget".ParseType() });
+			});
+
+			Assert.Equal(Header + "        gameObject.AddComponent[of Widget]()\n", updated);
+		}
+	}
+}
