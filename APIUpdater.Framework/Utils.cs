@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 
 namespace APIUpdater.Framework
 {
@@ -11,7 +10,7 @@ namespace APIUpdater.Framework
 		/// </summary>
 		public static int StartIndexForSequentialArgumentsRemoval(int argumentCount, IEnumerable<int> removals)
 		{
-			var removed = new HashSet<int>(removals ?? Enumerable.Empty<int>());
+			var removed = new HashSet<int>(removals);
 			var start = argumentCount;
 			while (start > 0 && removed.Contains(start - 1))
 				start--;

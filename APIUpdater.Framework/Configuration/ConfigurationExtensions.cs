@@ -19,9 +19,6 @@ namespace APIUpdater.Framework.Configuration
 		/// </summary>
 		public static TypeReferenceSpec ParseType(this string fullName)
 		{
-			if (fullName == null)
-				throw new ArgumentNullException(nameof(fullName));
-
 			var parts = fullName.Split('+');
 			var outer = parts[0];
 			var lastDot = outer.LastIndexOf('.');
@@ -60,7 +57,7 @@ namespace APIUpdater.Framework.Configuration
 		/// </summary>
 		public static MemberReferenceReplacementConfig FindMatch(this IEnumerable<MemberReferenceReplacementConfig> configs, MemberReferenceSpec spec)
 		{
-			return configs.FirstOrDefault(config => config.Source != null && config.Source.Matches(spec));
+			return configs.FirstOrDefault(config => config.Source.Matches(spec));
 		}
 
 		static TypeReferenceSpec SpecFor(Type type, string assembly)

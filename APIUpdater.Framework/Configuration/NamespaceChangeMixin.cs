@@ -11,8 +11,7 @@ namespace APIUpdater.Framework.Configuration
 	{
 		public NamespaceChangeMixin(string typeName, IList<MoveToNamespaceConfig> configs)
 		{
-			Config = (configs ?? Enumerable.Empty<MoveToNamespaceConfig>())
-				.FirstOrDefault(config => config.Source != null && (typeName == SourceName(config.Source) || typeName == config.Source.QualifiedName));
+			Config = configs.FirstOrDefault(config => typeName == SourceName(config.Source) || typeName == config.Source.QualifiedName);
 		}
 
 		public MoveToNamespaceConfig Config { get; private set; }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 
 namespace APIUpdater.Framework.Configuration
 {
@@ -42,7 +41,7 @@ namespace APIUpdater.Framework.Configuration
 		/// </summary>
 		public bool IsSimpleNameReplacement()
 		{
-			return Target.DeclaringType == null || (Source.DeclaringType != null && Source.DeclaringType.Matches(Target.DeclaringType));
+			return Source.DeclaringType.Matches(Target.DeclaringType);
 		}
 
 		public override string ToString()
@@ -70,17 +69,11 @@ namespace APIUpdater.Framework.Configuration
 
 	public class MethodSignatureChangeConfig : UpdateConfig
 	{
-		IEnumerable<int> _removals = Enumerable.Empty<int>();
-
 		public MemberReferenceSpec Source { get; set; }
 
 		/// <summary>
 		/// Indexes of the arguments that the new signature drops.
 		/// </summary>
-		public IEnumerable<int> Removals
-		{
-			get { return _removals; }
-			set { _removals = value ?? Enumerable.Empty<int>(); }
-		}
+		public IEnumerable<int> Removals { get; set; }
 	}
 }

@@ -11,10 +11,5 @@ namespace APIUpdater.Framework.Core
 		public string FileName { get; private set; }
 
 		public string Contents { get; set; }
-
-		public override string ToString()
-		{
-			return FileName;
-		}
 	}
 }

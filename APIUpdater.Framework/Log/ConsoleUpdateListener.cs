@@ -18,20 +18,8 @@ namespace APIUpdater.Framework.Log
 
 		public void Log(LogLevel level, string format, params object[] args)
 		{
-			if (level < _loggingLevel || format == null)
-				return;
-
-			string message;
-			try
-			{
-				message = string.Format(format, args ?? Array.Empty<object>());
-			}
-			catch (FormatException)
-			{
-				message = format;
-			}
-
-			Console.Error.WriteLine(string.IsNullOrEmpty(_loggingPrefix) ? message : _loggingPrefix + ": " + message);
+			if (level >= _loggingLevel)
+				Console.Error.WriteLine(_loggingPrefix + ": " + string.Format(format, args));
 		}
 	}
 }

@@ -4,9 +4,6 @@ namespace APIUpdater.Framework.Log
 	{
 		public static void LogInvalidExpressionInMethodRetargeting(IAPIUpdaterListener listener, string expression, string location, string replacement)
 		{
-			if (listener == null)
-				return;
-
 			listener.Log(LogLevel.Warning, "Expression '{0}' at {1} cannot be retargeted by '{2}': it is not a call. Please update it manually.", expression, location, replacement);
 		}
 	}

@@ -7,7 +7,7 @@ namespace APIUpdater.Framework.SourceCode
 		/// </summary>
 		public static string NormalizedAsCSharpInnerClassName(this string name)
 		{
-			return name?.Replace('+', '.');
+			return name.Replace('+', '.');
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace APIUpdater.Framework.Util
 			var collected = new List<string>();
 			var seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 			var pending = new Queue<string>();
-			foreach (var path in assemblyPaths ?? Array.Empty<string>())
+			foreach (var path in assemblyPaths)
 				pending.Enqueue(Path.GetFullPath(path));
 
 			while (pending.Count > 0)
@@ -43,26 +43,16 @@ namespace APIUpdater.Framework.Util
 		static IEnumerable<string> ReferencedAssemblyNames(string path)
 		{
 			var names = new List<string>();
-			if (!File.Exists(path))
-				return names;
-
-			try
+			using (var stream = File.OpenRead(path))
+			using (var peReader = new PEReader(stream))
 			{
-				using (var stream = File.OpenRead(path))
-				using (var peReader = new PEReader(stream))
-				{
-					if (!peReader.HasMetadata)
-						return names;
+				if (!peReader.HasMetadata)
+					return names;
 
-					var metadata = peReader.GetMetadataReader();
-					foreach (var handle in metadata.AssemblyReferences)
-						names.Add(metadata.GetString(metadata.GetAssemblyReference(handle).Name));
-				}
+				var metadata = peReader.GetMetadataReader();
+				foreach (var handle in metadata.AssemblyReferences)
+					names.Add(metadata.GetString(metadata.GetAssemblyReference(handle).Name));
 			}
-			catch (BadImageFormatException)
-			{
-			}
-
 			return names;
 		}
 	}

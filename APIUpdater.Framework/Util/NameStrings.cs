@@ -12,7 +12,7 @@ namespace APIUpdater.Framework.Util
 		/// </summary>
 		public static string NormalizeForStringFormat(this string text)
 		{
-			return text?.Replace("{", "{{").Replace("}", "}}");
+			return text.Replace("{", "{{").Replace("}", "}}");
 		}
 
 		/// <summary>
@@ -20,7 +20,7 @@ namespace APIUpdater.Framework.Util
 		/// </summary>
 		public static string RemoveRankInformation(this string typeName)
 		{
-			return typeName == null ? null : TrailingRanks.Replace(typeName, string.Empty);
+			return TrailingRanks.Replace(typeName, string.Empty);
 		}
 
 		/// <summary>
@@ -28,7 +28,7 @@ namespace APIUpdater.Framework.Util
 		/// </summary>
 		public static string ILToSourceCodeName(this string typeName)
 		{
-			return typeName == null ? null : GenericArity.Replace(typeName, string.Empty).Replace('+', '.');
+			return GenericArity.Replace(typeName, string.Empty).Replace('+', '.');
 		}
 
 		/// <summary>
@@ -36,7 +36,7 @@ namespace APIUpdater.Framework.Util
 		/// </summary>
 		public static string NormalizedAsILInnerClassName(this string typeName)
 		{
-			return typeName?.Replace('/', '+');
+			return typeName.Replace('/', '+');
 		}
 	}
 }

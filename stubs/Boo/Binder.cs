@@ -20,25 +20,13 @@ namespace Boo.Lang.Compiler.TypeSystem
 
 		public NameResolutionService(IEnumerable<Assembly> assemblies)
 		{
-			foreach (var type in assemblies.Distinct().SelectMany(TypesOf))
+			foreach (var type in assemblies.Distinct().SelectMany(assembly => assembly.GetExportedTypes()))
 			{
 				if (type.FullName == null)
 					continue;
 				_types.TryAdd(type.FullName.Replace('+', '.'), type);
 				for (var ns = type.Namespace; !string.IsNullOrEmpty(ns); ns = ns.Substring(0, Math.Max(0, ns.LastIndexOf('.'))))
 					_namespaces.Add(ns);
-			}
-		}
-
-		static Type[] TypesOf(Assembly assembly)
-		{
-			try
-			{
-				return assembly.GetExportedTypes();
-			}
-			catch (Exception)
-			{
-				return Type.EmptyTypes;
 			}
 		}
 
@@ -162,24 +150,17 @@ namespace Boo.Lang.Compiler.Steps
 			{
 				_method = member as Method;
 				_scope.Clear();
-				try
+				if (member is Field field && field.Initializer != null)
 				{
-					if (member is Field field && field.Initializer != null)
-					{
-						field.Initializer = Bind(field.Initializer);
-						if (field.Type == null && field.Initializer.ExpressionType != null)
-							((InternalField)field.Entity).Type = field.Initializer.ExpressionType;
-					}
-					else if (_method != null)
-					{
-						foreach (var parameter in _method.Parameters)
-							_scope[parameter.Name] = (ITypedEntity)parameter.Entity;
-						BindBlock(_method.Body);
-					}
+					field.Initializer = Bind(field.Initializer);
+					if (field.Type == null && field.Initializer.ExpressionType != null)
+						((InternalField)field.Entity).Type = field.Initializer.ExpressionType;
 				}
-				catch (Exception e)
+				else if (_method != null)
 				{
-					Report("BCE0055", member, "Internal compiler error: " + e.Message);
+					foreach (var parameter in _method.Parameters)
+						_scope[parameter.Name] = (ITypedEntity)parameter.Entity;
+					BindBlock(_method.Body);
 				}
 			}
 			_method = null;

@@ -14,11 +14,6 @@ namespace APIUpdater.Framework.Core.Replacements
 		public int Line { get; private set; }
 
 		public int Column { get; private set; }
-
-		public override string ToString()
-		{
-			return "(" + Line + "," + Column + ")";
-		}
 	}
 
 	/// <summary>
@@ -40,10 +35,5 @@ namespace APIUpdater.Framework.Core.Replacements
 		public SourcePosition Start { get; private set; }
 
 		public SourcePosition End { get; private set; }
-
-		public override string ToString()
-		{
-			return Start + "-" + End;
-		}
 	}
 }

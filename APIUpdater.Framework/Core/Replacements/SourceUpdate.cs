@@ -38,10 +38,5 @@ namespace APIUpdater.Framework.Core.Replacements
 		public int Order { get; private set; }
 
 		public object Context { get; private set; }
-
-		public override string ToString()
-		{
-			return Kind + " " + (Range != null ? Range.ToString() : "") + (Position != null ? " @" + Position : "") + (Text != null ? " '" + Text + "'" : "");
-		}
 	}
 }

@@ -19,11 +19,10 @@ namespace APIUpdater.Framework.Core.Replacements
 		readonly Action<StringBuilder, IUpdateOffsetMapper, SourceUpdate> _postUpdate;
 		readonly List<Edit> _edits;
 		readonly Edit _root;
-		readonly HashSet<Edit> _rendering = new HashSet<Edit>();
 
 		public SourceUpdateApplier(Document doc, IEnumerable<SourceUpdate> updates, Action<StringBuilder, IUpdateOffsetMapper, SourceUpdate> postUpdate)
 		{
-			_text = doc.Text ?? string.Empty;
+			_text = doc.Text;
 			_postUpdate = postUpdate;
 			_root = new Edit(0, _text.Length);
 			_edits = updates.Select(update => new Edit(update, doc, _text.Length)).ToList();
@@ -128,18 +127,17 @@ namespace APIUpdater.Framework.Core.Replacements
 				string text;
 				if (step.IsPaste)
 				{
-					if (!IsLive(step.Edit) || !_rendering.Add(step.Edit))
+					if (!IsLive(step.Edit))
 						continue;
 					text = Render(step.Edit);
-					_rendering.Remove(step.Edit);
 				}
 				else
 				{
-					text = isCut ? string.Empty : step.Edit.Update.Text ?? string.Empty;
+					text = isCut ? string.Empty : step.Edit.Update.Text;
 				}
 
-				var start = Math.Min(Math.Max(step.Start + mapper.Delta, 0), buffer.Length);
-				var length = Math.Min(Math.Max(Math.Min(step.End, region.End) - step.Start, 0), buffer.Length - start);
+				var start = step.Start + mapper.Delta;
+				var length = Math.Min(step.End, region.End) - step.Start;
 				buffer.Remove(start, length).Insert(start, text);
 				mapper.Delta += text.Length - length;
 

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Text;
 
@@ -10,22 +9,22 @@ namespace APIUpdater.Framework.Core.Replacements
 
 		public void Replace(SourceRange range, string text, T id, object context = null)
 		{
-			Record(id, SourceUpdateKind.Replace, range ?? throw new ArgumentNullException(nameof(range)), null, text ?? string.Empty, context);
+			Record(id, SourceUpdateKind.Replace, range, null, text, context);
 		}
 
 		public void Insert(SourcePosition position, string text, T id, object context = null)
 		{
-			Record(id, SourceUpdateKind.Insert, null, position ?? throw new ArgumentNullException(nameof(position)), text ?? string.Empty, context);
+			Record(id, SourceUpdateKind.Insert, null, position, text, context);
 		}
 
 		public void Remove(SourceRange range, T id, object context = null)
 		{
-			Record(id, SourceUpdateKind.Remove, range ?? throw new ArgumentNullException(nameof(range)), null, string.Empty, context);
+			Record(id, SourceUpdateKind.Remove, range, null, string.Empty, context);
 		}
 
 		public void Move(SourceRange range, SourcePosition position, T id, object context = null)
 		{
-			Record(id, SourceUpdateKind.Move, range ?? throw new ArgumentNullException(nameof(range)), position ?? throw new ArgumentNullException(nameof(position)), null, context);
+			Record(id, SourceUpdateKind.Move, range, position, null, context);
 		}
 
 		/// <summary>
