@@ -230,8 +230,9 @@ namespace Boo.Lang.Compiler.TypeSystem.Reflection
 
 		internal ExternalMethod(MethodBase info) : base(info)
 		{
-			if (info is MethodInfo method && method.IsGenericMethod && !method.IsGenericMethodDefinition)
-				ConstructedInfo = new GenericConstructedInfo(ReflectionCache.ForMember(method.GetGenericMethodDefinition()), method.GetGenericArguments().Select(ReflectionCache.ForType));
+			// As in reflection, a generic definition is constructed over its own type parameters.
+			if (info is MethodInfo method && method.IsGenericMethod)
+				ConstructedInfo = new GenericConstructedInfo(method.IsGenericMethodDefinition ? this : ReflectionCache.ForMember(method.GetGenericMethodDefinition()), method.GetGenericArguments().Select(ReflectionCache.ForType));
 		}
 
 		public MethodBase MethodInfo => (MethodBase)MemberInfo;

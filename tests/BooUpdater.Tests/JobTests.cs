@@ -49,7 +49,7 @@ namespace BooUpdaterTests
 		[Fact]
 		public void MemberReferencesAreReplaced()
 		{
-			var text = Header + "        transform.RotateOld(5)\n        Application.LoadLevel(\"Main\")\n        active = gameObject.GetActive()\n        children = transform.childCountOld\n        transform.ResetOld()\n";
+			var text = Header + "        transform.RotateOld(5)\n        Application.LoadLevel(\"Main\")\n        active = gameObject.GetActive()\n        children = transform.childCountOld\n        transform.ResetOld()\n        p = GetComponent[of Player]()\n";
 
 			var updated = Update(text, c =>
 			{
@@ -60,7 +60,7 @@ namespace BooUpdaterTests
 				c.MemberReferencesToReplace.Add(Replacement(Method("UnityEngine.Transform", "ResetOld"), Method("UnityEngine.Extensions.TransformExtensions", "Reset", "UnityEngine.Transform")));
 			});
 
-			Assert.Equal("import UnityEngine.Extensions\n" + Header + "        transform.Rotate(5)\n        UnityEngine.SceneManagement.SceneManager.LoadScene(\"Main\")\n        active = gameObject.activeSelf\n        children = transform.GetChildCount()\n        transform.Reset()\n", updated);
+			Assert.Equal("import UnityEngine.Extensions\n" + Header + "        transform.Rotate(5)\n        UnityEngine.SceneManagement.SceneManager.LoadScene(\"Main\")\n        active = gameObject.activeSelf\n        children = transform.GetChildCount()\n        transform.Reset()\n        p = GetComponent[of Player]()\n", updated);
 		}
 
 		[Fact]
