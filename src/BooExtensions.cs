@@ -196,8 +196,8 @@ namespace BooUpdater
 		public static MemberReferenceSpec AsReferenceSpec (this IMethod entity)
 		{
 			var external = entity as IExternalEntity;
-			// Only external methods are supported; an internal method with an unresolved return
-			// type gives null.
+			// External methods are described from reflection, a script's own methods from their
+			// bound types; an internal method with an unresolved return type gives null.
 			if (external != null && external.EntityType == EntityType.Method) {
 				return AsReferenceSpec (external);
 			} else {
@@ -206,7 +206,13 @@ namespace BooUpdater
 					var method = (Method) internalMethod.Node;
 					if (method.ReturnType.Entity is Error)
 						return null;
-					throw new NotImplementedException ("No boo support");
+					return new MemberReferenceSpec (
+						AsReferenceSpec (internalMethod.DeclaringType),
+						internalMethod.Name,
+						AsReferenceSpec (method.ReturnType.Entity),
+						true,
+						internalMethod.GetParameters ().Select (p => AsReferenceSpec (p.Type)).ToArray ()
+					);
 				}
 				return null;
 			}

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Boo.Lang.Compiler.Ast;
 using Boo.Lang.Compiler.TypeSystem;
 using Boo.Lang.Compiler.TypeSystem.Generics;
@@ -55,6 +56,15 @@ namespace Boo.Lang.Compiler.TypeSystem
 		}
 
 		public IEntity ResolveQualifiedName(string name) => string.IsNullOrEmpty(name) ? null : ResolveType(name);
+
+		// The [Extension] methods of that name declared by types of the current module's imported namespaces.
+		internal IMethod[] ResolveExtensionMethods(string name) =>
+			(CurrentModule?.Imports ?? Enumerable.Empty<Import>()).Select(import => import.Namespace).Distinct()
+				.SelectMany(ns => _types.Values.Where(type => type.Namespace == ns))
+				.SelectMany(type => type.GetMethods(BindingFlags.Public | BindingFlags.Static))
+				.Where(method => method.Name == name && method.IsDefined(typeof(ExtensionAttribute), false))
+				.Select(method => (IMethod)ReflectionCache.ForMember(method))
+				.ToArray();
 	}
 }
 
@@ -70,9 +80,11 @@ namespace Boo.Lang.Compiler.Steps
 	{
 		readonly CompilerContext _context;
 		readonly NameResolutionService _names;
-		readonly Dictionary<string, ITypedEntity> _scope = new Dictionary<string, ITypedEntity>();
+		readonly HashSet<Method> _bound = new HashSet<Method>();
+		Dictionary<string, ITypedEntity> _scope = new Dictionary<string, ITypedEntity>();
 		InternalClass _class;
 		Method _method;
+		List<IType> _returned;
 
 		public Binder(CompilerContext context, NameResolutionService names)
 		{
@@ -138,7 +150,7 @@ namespace Boo.Lang.Compiler.Steps
 				{
 					foreach (var parameter in method.Parameters)
 						parameter.Entity = new InternalParameter(parameter.Name, parameter.Type == null ? Ext(typeof(object)) : BindType(parameter.Type));
-					method.Entity = new InternalMethod(method, type) { Type = method.ReturnType == null ? Ext(typeof(void)) : BindType(method.ReturnType) };
+					method.Entity = new InternalMethod(method, type) { Type = method.ReturnType == null ? null : BindType(method.ReturnType) };
 				}
 			}
 		}
@@ -148,7 +160,6 @@ namespace Boo.Lang.Compiler.Steps
 			_class = (InternalClass)node.Entity;
 			foreach (var member in node.Members.OfType<Field>().Concat<TypeMember>(node.Members.OfType<Method>()).ToArray())
 			{
-				_method = member as Method;
 				_scope.Clear();
 				if (member is Field field && field.Initializer != null)
 				{
@@ -156,14 +167,33 @@ namespace Boo.Lang.Compiler.Steps
 					if (field.Type == null && field.Initializer.ExpressionType != null)
 						((InternalField)field.Entity).Type = field.Initializer.ExpressionType;
 				}
-				else if (_method != null)
+				else if (member is Method method)
 				{
-					foreach (var parameter in _method.Parameters)
-						_scope[parameter.Name] = (ITypedEntity)parameter.Entity;
-					BindBlock(_method.Body);
+					BindBody(method);
 				}
 			}
-			_method = null;
+		}
+
+		// Binds a method's body once, first when a call needs its return type; a method without
+		// one written returns void, or the type of the values it returns, under a reference
+		// without text named by that type.
+		void BindBody(Method method)
+		{
+			if (!_bound.Add(method))
+				return;
+			var outer = (_class, _method, _scope, _returned);
+			(_class, _method, _scope, _returned) = ((InternalClass)((InternalMethod)method.Entity).DeclaringType, method, new Dictionary<string, ITypedEntity>(), new List<IType>());
+			foreach (var parameter in method.Parameters)
+				_scope[parameter.Name] = (ITypedEntity)parameter.Entity;
+			BindBlock(method.Body);
+			if (method.ReturnType == null)
+			{
+				var returned = _returned.Distinct().ToArray();
+				var type = returned.Length == 0 ? Ext(typeof(void)) : returned.Length == 1 ? returned[0] : Ext(typeof(object));
+				((InternalMethod)method.Entity).Type = type;
+				method.ReturnType = new SimpleTypeReference { Name = type.FullName, LexicalInfo = method.LexicalInfo, Entity = type };
+			}
+			(_class, _method, _scope, _returned) = outer;
 		}
 
 		IType BindType(TypeReference reference)
@@ -230,6 +260,7 @@ namespace Boo.Lang.Compiler.Steps
 					break;
 				case ReturnStatement s when s.Expression != null:
 					s.Expression = Bind(s.Expression);
+					_returned.Add(s.Expression.ExpressionType ?? Error.Default);
 					break;
 				case IfStatement s:
 					s.Condition = Bind(s.Condition);
@@ -376,6 +407,8 @@ namespace Boo.Lang.Compiler.Steps
 				return node;
 			var members = LookupMembers(owner, node.Name);
 			if (members.Length == 0)
+				members = _names.ResolveExtensionMethods(node.Name).Where(method => Score(method.GetParameters()[0].Type, target) >= 0).ToArray();
+			if (members.Length == 0)
 				Report("BCE0019", node, "'" + node.Name + "' is not a member of '" + owner.FullName + "'.");
 			else if (members[0] is IType nested)
 				return TypeName(node, nested, asTarget);
@@ -468,12 +501,14 @@ namespace Boo.Lang.Compiler.Steps
 			else if (target.Entity is IMethod || target.Entity is Ambiguous)
 			{
 				var candidates = target.Entity is Ambiguous ambiguous ? ambiguous.Entities.OfType<IMethod>().ToArray() : new[] { (IMethod)target.Entity };
-				var method = ChooseOverload(candidates, node.Arguments);
+				var method = ChooseOverload(candidates, node.Arguments, target);
 				if (method == null)
 				{
 					Report("BCE0017", target, "The best overload for the method '" + target.Entity.FullName + "' is not compatible with the argument list '(" +
 						string.Join(", ", node.Arguments.Select(a => a.ExpressionType?.FullName ?? "?")) + ")'.");
 				}
+				if (method is InternalMethod own)
+					BindBody((Method)own.Node);
 				target.Entity = method;
 				target.ExpressionType = node.ExpressionType = method?.ReturnType;
 			}
@@ -494,13 +529,16 @@ namespace Boo.Lang.Compiler.Steps
 		}
 
 		// By count, then exact > assignable > numeric conversion; generic definitions need [of T].
-		static IMethod ChooseOverload(IEnumerable<IMethod> candidates, ExpressionCollection arguments)
+		// An extension method called on an instance takes the arguments after its first parameter.
+		static IMethod ChooseOverload(IEnumerable<IMethod> candidates, ExpressionCollection arguments, Expression target = null)
 		{
 			IMethod best = null;
 			var bestScore = -1;
 			foreach (var candidate in candidates)
 			{
 				var parameters = candidate.GetParameters();
+				if (target is MemberReferenceExpression reference && !(reference.Target.Entity is IType) && ((candidate as ExternalMethod)?.MethodInfo.IsDefined(typeof(ExtensionAttribute), false) ?? false))
+					parameters = parameters.Skip(1).ToArray();
 				if (GenericArity(candidate) > 0 || parameters.Length != arguments.Count)
 					continue;
 				var score = 0;

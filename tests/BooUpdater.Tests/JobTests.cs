@@ -51,16 +51,19 @@ namespace BooUpdaterTests
 		{
 			var text = Header + "        transform.RotateOld(5)\n        Application.LoadLevel(\"Main\")\n        active = gameObject.GetActive()\n        children = transform.childCountOld\n        transform.ResetOld()\n        p = GetComponent[of Player]()\n";
 
-			var updated = Update(text, c =>
+			string updated = null;
+			var log = ErrorOutput(() => updated = Update(text, c =>
 			{
 				c.MemberReferencesToReplace.Add(Replacement(Method("UnityEngine.Transform", "RotateOld", "System.Single"), Method("UnityEngine.Transform", "Rotate", "System.Single")));
 				c.MemberReferencesToReplace.Add(Replacement(Method("UnityEngine.Application", "LoadLevel", "System.String"), Method("UnityEngine.SceneManagement.SceneManager", "LoadScene", "System.String")));
 				c.MemberReferencesToReplace.Add(Replacement(Method("UnityEngine.GameObject", "GetActive"), new MemberReferenceSpec("UnityEngine.GameObject".ParseType(), "activeSelf")));
 				c.MemberReferencesToReplace.Add(Replacement(new MemberReferenceSpec("UnityEngine.Transform".ParseType(), "childCountOld"), Method("UnityEngine.Transform", "GetChildCount")));
-				c.MemberReferencesToReplace.Add(Replacement(Method("UnityEngine.Transform", "ResetOld"), Method("UnityEngine.Extensions.TransformExtensions", "Reset", "UnityEngine.Transform")));
-			});
+				c.MemberReferencesToReplace.Add(new MemberReferenceReplacementConfig { Source = Method("UnityEngine.Transform", "ResetOld"), Target = Method("UnityEngine.Extensions.TransformExtensions", "Reset", "UnityEngine.Transform"), ForceUpdateRound = true });
+			}));
 
 			Assert.Equal("import UnityEngine.Extensions\n" + Header + "        transform.Rotate(5)\n        UnityEngine.SceneManagement.SceneManager.LoadScene(\"Main\")\n        active = gameObject.activeSelf\n        children = transform.GetChildCount()\n        transform.Reset()\n        p = GetComponent[of Player]()\n", updated);
+			// The second pass binds the written extension call through the import the first one added.
+			Assert.DoesNotContain("BCE0019", log);
 		}
 
 		[Fact]
@@ -102,11 +105,11 @@ namespace BooUpdaterTests
 		[Fact]
 		public void SignatureChangeDeletesPlainArgumentsAndHoistsOthers()
 		{
-			var text = Header + "        transform.Move(1, 2)\n        transform.Move(1, Mathf.Abs(count))\n";
+			var text = Header + "        transform.Move(1, 2)\n        transform.Move(1, Mathf.Abs(count))\n        transform.Move(1, Fire())\n    def Fire():\n        return 1\n";
 
 			var updated = Update(text, c => c.MethodSignatureChanges.Add(new MethodSignatureChangeConfig { Source = Method("UnityEngine.Transform", "Move", "System.Single", "System.Single"), Removals = new[] { 1 } }));
 
-			Assert.Equal(Header + "        transform.Move(1)\n        Move_6_36 = Mathf.Abs(count)\n        transform.Move(1)\n", updated);
+			Assert.Equal(Header + "        transform.Move(1)\n        Move_6_36 = Mathf.Abs(count)\n        transform.Move(1)\n        Move_7_31 = Fire()\n        transform.Move(1)\n    def Fire():\n        return 1\n", updated);
 		}
 
 		[Fact]
