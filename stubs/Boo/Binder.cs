@@ -534,10 +534,11 @@ namespace Boo.Lang.Compiler.Steps
 		{
 			IMethod best = null;
 			var bestScore = -1;
+			var onInstance = target is MemberReferenceExpression reference && !(reference.Target.Entity is IType);
 			foreach (var candidate in candidates)
 			{
 				var parameters = candidate.GetParameters();
-				if (target is MemberReferenceExpression reference && !(reference.Target.Entity is IType) && ((candidate as ExternalMethod)?.MethodInfo.IsDefined(typeof(ExtensionAttribute), false) ?? false))
+				if (onInstance && candidate is ExternalMethod external && external.MethodInfo.IsDefined(typeof(ExtensionAttribute), false))
 					parameters = parameters.Skip(1).ToArray();
 				if (GenericArity(candidate) > 0 || parameters.Length != arguments.Count)
 					continue;
