@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using APIUpdater.Framework.Core;
 using APIUpdater.Framework.Log;
 using APIUpdater.Framework.SourceCode;
@@ -136,6 +137,15 @@ namespace BooUpdater
 			node.EndSourceLocation = new SourceLocation(node.LexicalInfo.Line, node.LexicalInfo.Column + node.Value.ToString().Length - 1);
 		}
 
+		public override void OnDoubleLiteralExpression(DoubleLiteralExpression node)
+		{
+			// The value prints shorter than it may be written ("2.0", "1.5f"), so the end is
+			// measured on the text.
+			EnsureDocumentInitialized(node);
+			var written = new Regex(@"\G-?\d+(\.\d+)?[fF]?").Match(doc.Text, doc.GetOffset(node.LexicalInfo.Line, node.LexicalInfo.Column)).Length;
+			node.EndSourceLocation = new SourceLocation(node.LexicalInfo.Line, node.LexicalInfo.Column + written - 1);
+		}
+
 		public override void OnStringLiteralExpression(StringLiteralExpression node)
 		{
 			// The 2 accounts for the opening and closing quotes around the value.
@@ -172,6 +182,14 @@ namespace BooUpdater
 			node.EndSourceLocation = doc.FindNext(start, ']');
 		}
 
+		public override void OnSlicingExpression(SlicingExpression node)
+		{
+			base.OnSlicingExpression(node);
+			EnsureDocumentInitialized(node);
+			// The search starts past the index, so brackets inside it are not matched.
+			node.EndSourceLocation = doc.FindNext(new LexicalInfo("", node.Index.EndSourceLocation.Line, node.Index.EndSourceLocation.Column + 1), ']');
+		}
+
 
 		public override void OnBinaryExpression(BinaryExpression node)
 		{
@@ -185,8 +203,9 @@ namespace BooUpdater
 				leftmost = current;
 			}
 			// The expression start is the start of the left operand in the deepest left-nested
-			// binary expression. For (a + b) + c, that is the start of a.
-			node.LexicalInfo = leftmost.Left.LexicalInfo;
+			// binary expression. For (a + b) + c, that is the start of a; for a.b() + c, of a.
+			var leftRoot = leftmost.Left.FindExpressionRoot();
+			node.LexicalInfo = leftRoot != null ? leftRoot.LexicalInfo : leftmost.Left.LexicalInfo;
 
 			var rightmost = node;
 			current = node;
@@ -430,10 +449,14 @@ namespace BooUpdater
 				this.LexicalInfo = node.LexicalInfo;
 				return;
 			}
-			node.Arguments[node.Arguments.Count - 1].Accept(this);
-			// A nested call as the last argument ends at its own ')', so the position is moved
-			// past it. Otherwise the outer search would stop at the inner parenthesis.
-			if(node.Arguments[node.Arguments.Count - 1] is MethodInvocationExpression)
+			var lastArgument = node.Arguments[node.Arguments.Count - 1];
+			lastArgument.Accept(this);
+			while (lastArgument is BinaryExpression)
+				lastArgument = ((BinaryExpression)lastArgument).Right;
+			// A nested call that ends the last argument, alone or as the right operand of a binary
+			// expression, ends at its own ')', so the position is moved past it. Otherwise the
+			// outer search would stop at the inner parenthesis.
+			if(lastArgument is MethodInvocationExpression)
 			{
 				this.LexicalInfo = FindPositionAfterClosingParenthesis(this.LexicalInfo);
 			}

@@ -69,9 +69,9 @@ namespace BooUpdaterTests
 		[Fact]
 		public void MethodIsRetargetedOntoItsFirstArgument()
 		{
-			var updated = Update(Header + "        gameObject.SampleAnimation(clip, 1)\n", c => c.MethodRetargets.Add(Replacement(Method("UnityEngine.GameObject", "SampleAnimation", "UnityEngine.AnimationClip", "System.Single"), Method("UnityEngine.AnimationClip", "SampleAnimation", "UnityEngine.GameObject", "System.Single"))));
+			var updated = Update(Header + "        gameObject.SampleAnimation(clip, 1)\n        gameObject.SampleAnimation(clips[0], 1)\n", c => c.MethodRetargets.Add(Replacement(Method("UnityEngine.GameObject", "SampleAnimation", "UnityEngine.AnimationClip", "System.Single"), Method("UnityEngine.AnimationClip", "SampleAnimation", "UnityEngine.GameObject", "System.Single"))));
 
-			Assert.Equal(Header + "        clip.SampleAnimation(gameObject, 1)\n", updated);
+			Assert.Equal(Header + "        clip.SampleAnimation(gameObject, 1)\n        clips[0].SampleAnimation(gameObject, 1)\n", updated);
 		}
 
 		[Fact]
@@ -105,11 +105,11 @@ namespace BooUpdaterTests
 		[Fact]
 		public void SignatureChangeDeletesPlainArgumentsAndHoistsOthers()
 		{
-			var text = Header + "        transform.Move(1, 2)\n        transform.Move(1, Mathf.Abs(count))\n        transform.Move(1, Fire())\n    def Fire():\n        return 1\n";
+			var text = Header + "        transform.Move(1, 2)\n        transform.Move(1, Mathf.Abs(count))\n        transform.Move(1, Fire())\n        transform.Move(1, 0.5)\n        transform.Move(1, name.Length * Mathf.Abs(count))\n    def Fire():\n        return 1\n";
 
 			var updated = Update(text, c => c.MethodSignatureChanges.Add(new MethodSignatureChangeConfig { Source = Method("UnityEngine.Transform", "Move", "System.Single", "System.Single"), Removals = new[] { 1 } }));
 
-			Assert.Equal(Header + "        transform.Move(1)\n        Move_6_36 = Mathf.Abs(count)\n        transform.Move(1)\n        Move_7_31 = Fire()\n        transform.Move(1)\n    def Fire():\n        return 1\n", updated);
+			Assert.Equal(Header + "        transform.Move(1)\n        Move_6_36 = Mathf.Abs(count)\n        transform.Move(1)\n        Move_7_31 = Fire()\n        transform.Move(1)\n        transform.Move(1)\n        Move_9_27 = name.Length * Mathf.Abs(count)\n        transform.Move(1)\n    def Fire():\n        return 1\n", updated);
 		}
 
 		[Fact]

@@ -14,7 +14,7 @@ namespace BooUpdaterTests
 	/// </summary>
 	static class Scripts
 	{
-		public const string Header = "import UnityEngine\n\nclass Player(MonoBehaviour):\n    def Update(clip as AnimationClip, count as int, name as string):\n";
+		public const string Header = "import UnityEngine\n\nclass Player(MonoBehaviour):\n    def Update(clip as AnimationClip, clips as (AnimationClip), count as int, name as string):\n";
 
 		public static SourceFile[] Run(ConfigurationProvider configuration, params SourceFile[] inputs)
 		{
