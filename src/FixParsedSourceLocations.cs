@@ -23,6 +23,8 @@ namespace BooUpdater
 		readonly Dictionary<string, SourceFile> sources;
 		IAPIUpdaterListener listener;
 		protected BooBasedLanguageTraits traits = new BooBasedLanguageTraits();
+		// A double literal as written: "2.0", "1.5f", "-1.5".
+		static readonly Regex WrittenDouble = new Regex(@"\G-?\d+(\.\d+)?[fF]?");
 
 		public FixParsedSourceLocations(int tabSize, Dictionary<string, SourceFile> sources, IAPIUpdaterListener listener)
 		{
@@ -142,7 +144,7 @@ namespace BooUpdater
 			// The value prints shorter than it may be written ("2.0", "1.5f"), so the end is
 			// measured on the text.
 			EnsureDocumentInitialized(node);
-			var written = new Regex(@"\G-?\d+(\.\d+)?[fF]?").Match(doc.Text, doc.GetOffset(node.LexicalInfo.Line, node.LexicalInfo.Column)).Length;
+			var written = WrittenDouble.Match(doc.Text, doc.GetOffset(node.LexicalInfo.Line, node.LexicalInfo.Column)).Length;
 			node.EndSourceLocation = new SourceLocation(node.LexicalInfo.Line, node.LexicalInfo.Column + written - 1);
 		}
 
