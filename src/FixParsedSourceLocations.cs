@@ -205,7 +205,8 @@ namespace BooUpdater
 				leftmost = current;
 			}
 			// The expression start is the start of the left operand in the deepest left-nested
-			// binary expression. For (a + b) + c, that is the start of a; for a.b() + c, of a.
+			// binary expression: for a.b() + c, that is the start of a. Parentheses are taken in
+			// below.
 			var leftRoot = leftmost.Left.FindExpressionRoot();
 			node.LexicalInfo = leftRoot != null ? leftRoot.LexicalInfo : leftmost.Left.LexicalInfo;
 
@@ -222,6 +223,8 @@ namespace BooUpdater
 			// The end comes from the right operand of the deepest right-nested binary expression.
 			// This relies on base having already fixed the children.
 			node.EndSourceLocation = rightmost.Right.EndSourceLocation;
+			if (node.EndSourceLocation.IsValid)
+				TakeInParentheses(node);
 		}
 
 		public override void OnIfStatement(IfStatement node)
@@ -331,6 +334,55 @@ namespace BooUpdater
 			EnsureDocumentInitialized(node);
 			var expressionStart = doc.FindPrevious(toBeFixed, '(');
 			node.LexicalInfo = new LexicalInfo(node.LexicalInfo.FileName, expressionStart.Line, expressionStart.Column);
+		}
+
+		/// <summary>
+		/// The parser makes no node for parentheses, so a parenthesized operand at either end of a
+		/// binary expression leaves its '(' before the start or its ')' past the end. The range is
+		/// widened to the pair of each parenthesis in it that has none there, then to each pair that
+		/// encloses it, except the '(' of the call that the expression is an argument of.
+		/// Parentheses inside string literals are not counted.
+		/// </summary>
+		void TakeInParentheses(BinaryExpression node)
+		{
+			EnsureDocumentInitialized(node);
+			var start = doc.GetOffset(node.LexicalInfo.Line, node.LexicalInfo.Column);
+			var end = doc.GetOffset(node.EndSourceLocation.Line, node.EndSourceLocation.Column);
+			int open = 0, close = 0;
+			for (var i = start; i <= end; i++)
+			{
+				if (doc[i] == '"' || doc[i] == '\'')
+				{
+					for (var quote = doc[i++]; i < end && doc[i] != quote; i++)
+						if (doc[i] == '\\') i++;
+				}
+				else if (doc[i] == '(')
+					open++;
+				else if (doc[i] == ')' && open > 0)
+					open--;
+				else if (doc[i] == ')')
+					close++;
+			}
+			// Between a range and the pairs of its unpaired parentheses stand only blanks and
+			// other parentheses.
+			for (; close > 0; close--)
+				start = doc.Text.LastIndexOf('(', start - 1);
+			for (; open > 0; open--)
+				end = doc.Text.IndexOf(')', end + 1);
+			var call = node.ParentNode as MethodInvocationExpression;
+			var callStart = call != null ? doc.GetOffset(call.LexicalInfo.Line, call.LexicalInfo.Column) : -1;
+			while (true)
+			{
+				var before = doc.FirstNonSpaceBefore(start - 1);
+				var after = doc.Text.IndexOf(')', end + 1);
+				if (before == callStart || doc[before] != '(' || after == -1 || !string.IsNullOrWhiteSpace(doc.Substring(end + 1, after - end - 1)))
+					break;
+				start = before;
+				end = after;
+			}
+			var startLocation = doc.OffsetToSourceLocation(start);
+			node.LexicalInfo = new LexicalInfo(node.LexicalInfo.FileName, startLocation.Line, startLocation.Column);
+			node.EndSourceLocation = doc.OffsetToSourceLocation(end);
 		}
 
 		static LexicalInfo StartPointFor(BooDocument document, MethodInvocationExpression node)
@@ -452,12 +504,18 @@ namespace BooUpdater
 				return;
 			}
 			var lastArgument = node.Arguments[node.Arguments.Count - 1];
+			// A binary expression whose end is known ends past its parentheses and calls.
+			if (lastArgument is BinaryExpression && lastArgument.EndSourceLocation.IsValid)
+			{
+				this.LexicalInfo = new LexicalInfo(lastArgument.LexicalInfo.FileName, lastArgument.EndSourceLocation.Line, lastArgument.EndSourceLocation.Column + 1);
+				return;
+			}
 			lastArgument.Accept(this);
 			while (lastArgument is BinaryExpression)
 				lastArgument = ((BinaryExpression)lastArgument).Right;
 			// A nested call that ends the last argument, alone or as the right operand of a binary
-			// expression, ends at its own ')', so the position is moved past it. Otherwise the
-			// outer search would stop at the inner parenthesis.
+			// expression whose end is not known, ends at its own ')', so the position is moved past
+			// it. Otherwise the outer search would stop at the inner parenthesis.
 			if(lastArgument is MethodInvocationExpression)
 			{
 				this.LexicalInfo = FindPositionAfterClosingParenthesis(this.LexicalInfo);

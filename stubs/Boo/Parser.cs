@@ -124,7 +124,8 @@ namespace Boo.Lang.Compiler.Steps
 						Error(line, start, "Unterminated string literal.");
 					text = Regex.Replace(text.Substring(1, Math.Max(0, text.Length - 2)), @"\\(.)", m => Escapes.TryGetValue(m.Groups[1].Value[0], out var e) ? e.ToString() : m.Groups[1].Value);
 				}
-				depth = Math.Max(0, depth + (text == "(" || text == "[" ? 1 : text == ")" || text == "]" ? -1 : 0));
+				if (kind == "Symbol")
+					depth = Math.Max(0, depth + (text == "(" || text == "[" ? 1 : text == ")" || text == "]" ? -1 : 0));
 				Add(Enum.Parse<TokenKind>(kind), kind == "Double" ? text.TrimEnd('f', 'F') : text, line, start);
 			}
 			if (!lineStart)

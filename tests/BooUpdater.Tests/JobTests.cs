@@ -105,11 +105,11 @@ namespace BooUpdaterTests
 		[Fact]
 		public void SignatureChangeDeletesPlainArgumentsAndHoistsOthers()
 		{
-			var text = Header + "        transform.Move(1, 2)\n        transform.Move(1, Mathf.Abs(count))\n        transform.Move(1, Fire())\n        transform.Move(1, 0.5)\n        transform.Move(1, name.Length * Mathf.Abs(count))\n    def Fire():\n        return 1\n";
+			var text = Header + "        transform.Move(1, 2)\n        transform.Move(1, Mathf.Abs(count))\n        transform.Move(1, Fire())\n        transform.Move(1, 0.5)\n        transform.Move(1, name.Length * Mathf.Abs(count))\n        transform.Move(1, (count + 1) * 2)\n        transform.Move(1, count * (count + 2))\n        transform.Move((count + 1), 3)\n        transform.Move(1, count * \"(\".Length)\n    def Fire():\n        return 1\n";
 
 			var updated = Update(text, c => c.MethodSignatureChanges.Add(new MethodSignatureChangeConfig { Source = Method("UnityEngine.Transform", "Move", "System.Single", "System.Single"), Removals = new[] { 1 } }));
 
-			Assert.Equal(Header + "        transform.Move(1)\n        Move_6_36 = Mathf.Abs(count)\n        transform.Move(1)\n        Move_7_31 = Fire()\n        transform.Move(1)\n        transform.Move(1)\n        Move_9_27 = name.Length * Mathf.Abs(count)\n        transform.Move(1)\n    def Fire():\n        return 1\n", updated);
+			Assert.Equal(Header + "        transform.Move(1)\n        Move_6_36 = Mathf.Abs(count)\n        transform.Move(1)\n        Move_7_31 = Fire()\n        transform.Move(1)\n        transform.Move(1)\n        Move_9_27 = name.Length * Mathf.Abs(count)\n        transform.Move(1)\n        Move_10_27 = (count + 1) * 2\n        transform.Move(1)\n        Move_11_27 = count * (count + 2)\n        transform.Move(1)\n        transform.Move((count + 1))\n        Move_13_27 = count * \"(\".Length\n        transform.Move(1)\n    def Fire():\n        return 1\n", updated);
 		}
 
 		[Fact]
