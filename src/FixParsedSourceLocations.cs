@@ -43,9 +43,8 @@ namespace BooUpdater
 		public override void OnMethodInvocationExpression(MethodInvocationExpression node)
 		{
 			base.OnMethodInvocationExpression(node);
-			// Plain reference targets and eval calls are left alone. Their positions come from
-			// other handlers or need no ')' search.
-			if(node.Target.NodeType == NodeType.ReferenceExpression || node.Target.Entity == BuiltinFunction.Eval)
+			// Eval calls are left alone. Their positions come from other handlers.
+			if(node.Target.Entity == BuiltinFunction.Eval)
 				return;
 			if(node.Target.Entity == BuiltinFunction.InitValueType)
 				return;
@@ -67,13 +66,26 @@ namespace BooUpdater
 		public override void OnCastExpression(CastExpression node)
 		{
 			base.OnCastExpression(node);
-			FixCastLexicalInfo(node, node.Target.LexicalInfo);
+			// cast(T, e) starts at its keyword and ends at the ')' after its target.
+			if (!node.Target.EndSourceLocation.IsValid)
+				return;
+			EnsureDocumentInitialized(node);
+			node.EndSourceLocation = doc.FindNext(new LexicalInfo("", node.Target.EndSourceLocation.Line, node.Target.EndSourceLocation.Column + 1), ')');
 		}
 
 		public override void OnTryCastExpression(TryCastExpression node)
 		{
 			base.OnTryCastExpression(node);
-			FixCastLexicalInfo(node, node.Target.LexicalInfo);
+			// e as T starts where its target's root starts and ends where its type ends.
+			var targetRoot = node.Target.FindExpressionRoot();
+			node.LexicalInfo = targetRoot != null ? targetRoot.LexicalInfo : node.Target.LexicalInfo;
+			if (!node.Type.EndSourceLocation.IsValid)
+			{
+				FixCastLexicalInfo(node, node.Target.LexicalInfo);
+				return;
+			}
+			node.EndSourceLocation = node.Type.EndSourceLocation;
+			TakeInParentheses(node);
 		}
 
 		public override void OnSimpleTypeReference(SimpleTypeReference node)
@@ -338,12 +350,12 @@ namespace BooUpdater
 
 		/// <summary>
 		/// The parser makes no node for parentheses, so a parenthesized operand at either end of a
-		/// binary expression leaves its '(' before the start or its ')' past the end. The range is
-		/// widened to the pair of each parenthesis in it that has none there, then to each pair that
-		/// encloses it, except the '(' of the call that the expression is an argument of.
-		/// Parentheses inside string literals are not counted.
+		/// binary or try-cast expression leaves its '(' before the start or its ')' past the end.
+		/// The range is widened to the pair of each parenthesis in it that has none there, then to
+		/// each pair that encloses it, except the '(' of the call that the expression is an
+		/// argument of. Parentheses inside string literals are not counted.
 		/// </summary>
-		void TakeInParentheses(BinaryExpression node)
+		void TakeInParentheses(Expression node)
 		{
 			EnsureDocumentInitialized(node);
 			var start = doc.GetOffset(node.LexicalInfo.Line, node.LexicalInfo.Column);
@@ -504,8 +516,8 @@ namespace BooUpdater
 				return;
 			}
 			var lastArgument = node.Arguments[node.Arguments.Count - 1];
-			// A binary expression whose end is known ends past its parentheses and calls.
-			if (lastArgument is BinaryExpression && lastArgument.EndSourceLocation.IsValid)
+			// A binary or cast expression whose end is known ends past its parentheses and calls.
+			if ((lastArgument is BinaryExpression || lastArgument is CastExpression || lastArgument is TryCastExpression) && lastArgument.EndSourceLocation.IsValid)
 			{
 				this.LexicalInfo = new LexicalInfo(lastArgument.LexicalInfo.FileName, lastArgument.EndSourceLocation.Line, lastArgument.EndSourceLocation.Column + 1);
 				return;

@@ -69,9 +69,9 @@ namespace BooUpdaterTests
 		[Fact]
 		public void MethodIsRetargetedOntoItsFirstArgument()
 		{
-			var updated = Update(Header + "        gameObject.SampleAnimation(clip, 1)\n        gameObject.SampleAnimation(clips[0], 1)\n", c => c.MethodRetargets.Add(Replacement(Method("UnityEngine.GameObject", "SampleAnimation", "UnityEngine.AnimationClip", "System.Single"), Method("UnityEngine.AnimationClip", "SampleAnimation", "UnityEngine.GameObject", "System.Single"))));
+			var updated = Update(Header + "        gameObject.SampleAnimation(clip, 1)\n        gameObject.SampleAnimation(clips[0], 1)\n        gameObject.SampleAnimation(AnimationClip(), 1)\n        gameObject.SampleAnimation(cast(AnimationClip, clips[0]), 1)\n        gameObject.SampleAnimation((clips[0] as AnimationClip), 1)\n", c => c.MethodRetargets.Add(Replacement(Method("UnityEngine.GameObject", "SampleAnimation", "UnityEngine.AnimationClip", "System.Single"), Method("UnityEngine.AnimationClip", "SampleAnimation", "UnityEngine.GameObject", "System.Single"))));
 
-			Assert.Equal(Header + "        clip.SampleAnimation(gameObject, 1)\n        clips[0].SampleAnimation(gameObject, 1)\n", updated);
+			Assert.Equal(Header + "        clip.SampleAnimation(gameObject, 1)\n        clips[0].SampleAnimation(gameObject, 1)\n        AnimationClip().SampleAnimation(gameObject, 1)\n        cast(AnimationClip, clips[0]).SampleAnimation(gameObject, 1)\n        (clips[0] as AnimationClip).SampleAnimation(gameObject, 1)\n", updated);
 		}
 
 		[Fact]
@@ -97,19 +97,19 @@ namespace BooUpdaterTests
 		[Fact]
 		public void RemovedMemberKeepsReceiverAndArgumentsAsAssignments()
 		{
-			var updated = Update(Header + "        gameObject.Legacy(Mathf.Abs(count))\n", c => c.MemberReferencesToRemove.Add(new MemberReferenceRemovalConfig { Source = Method("UnityEngine.GameObject", "Legacy", "System.Int32") }));
+			var updated = Update(Header + "        gameObject.Legacy(Mathf.Abs(count))\n        cast(GameObject, gameObject).Legacy(count)\n", c => c.MemberReferencesToRemove.Add(new MemberReferenceRemovalConfig { Source = Method("UnityEngine.GameObject", "Legacy", "System.Int32") }));
 
-			Assert.Equal(Header + "        Legacy_5_20 = gameObject\n        Legacy_5_36 = Mathf.Abs(count)\n", updated);
+			Assert.Equal(Header + "        Legacy_5_20 = gameObject\n        Legacy_5_36 = Mathf.Abs(count)\n        Legacy_6_38 = cast(GameObject, gameObject)\n        Legacy_6_45 = count\n", updated);
 		}
 
 		[Fact]
 		public void SignatureChangeDeletesPlainArgumentsAndHoistsOthers()
 		{
-			var text = Header + "        transform.Move(1, 2)\n        transform.Move(1, Mathf.Abs(count))\n        transform.Move(1, Fire())\n        transform.Move(1, 0.5)\n        transform.Move(1, name.Length * Mathf.Abs(count))\n        transform.Move(1, (count + 1) * 2)\n        transform.Move(1, count * (count + 2))\n        transform.Move((count + 1), 3)\n        transform.Move(1, count * \"(\".Length)\n    def Fire():\n        return 1\n";
+			var text = Header + "        transform.Move(1, 2)\n        transform.Move(1, Mathf.Abs(count))\n        transform.Move(1, Fire())\n        transform.Move(1, 0.5)\n        transform.Move(1, name.Length * Mathf.Abs(count))\n        transform.Move(1, (count + 1) * 2)\n        transform.Move(1, count * (count + 2))\n        transform.Move((count + 1), 3)\n        transform.Move(1, count * \"(\".Length)\n        transform.Move(1, cast(single, Mathf.Abs(count)))\n        transform.Move(1, Nothing())\n    def Fire():\n        return 1\n";
 
 			var updated = Update(text, c => c.MethodSignatureChanges.Add(new MethodSignatureChangeConfig { Source = Method("UnityEngine.Transform", "Move", "System.Single", "System.Single"), Removals = new[] { 1 } }));
 
-			Assert.Equal(Header + "        transform.Move(1)\n        Move_6_36 = Mathf.Abs(count)\n        transform.Move(1)\n        Move_7_31 = Fire()\n        transform.Move(1)\n        transform.Move(1)\n        Move_9_27 = name.Length * Mathf.Abs(count)\n        transform.Move(1)\n        Move_10_27 = (count + 1) * 2\n        transform.Move(1)\n        Move_11_27 = count * (count + 2)\n        transform.Move(1)\n        transform.Move((count + 1))\n        Move_13_27 = count * \"(\".Length\n        transform.Move(1)\n    def Fire():\n        return 1\n", updated);
+			Assert.Equal(Header + "        transform.Move(1)\n        Move_6_36 = Mathf.Abs(count)\n        transform.Move(1)\n        Move_7_31 = Fire()\n        transform.Move(1)\n        transform.Move(1)\n        Move_9_27 = name.Length * Mathf.Abs(count)\n        transform.Move(1)\n        Move_10_27 = (count + 1) * 2\n        transform.Move(1)\n        Move_11_27 = count * (count + 2)\n        transform.Move(1)\n        transform.Move((count + 1))\n        Move_13_27 = count * \"(\".Length\n        transform.Move(1)\n        Move_14_27 = cast(single, Mathf.Abs(count))\n        transform.Move(1)\n        Move_15_34 = Nothing()\n        transform.Move(1)\n    def Fire():\n        return 1\n", updated);
 		}
 
 		[Fact]
