@@ -49,14 +49,12 @@ namespace BooUpdater
 			int line = start.Line;
 			int column = start.Column;
 			char currChar;
-			// Walks backwards; on a newline or tab the column can't be counted down, so it is
+			// Walks backwards; on a line break or tab the column can't be counted down, so it is
 			// recomputed from the offset.
 			while (offset >= 0 && (currChar = _text[offset]) != c) {
 				offset--;
-				if (currChar == '\r')
-					continue;
 				column--;
-				if (currChar == '\n' || currChar == '\t') {
+				if (currChar == '\n' || currChar == '\r' || currChar == '\t') {
 					var otherSourceLocation = OffsetToSourceLocation (offset);
 					column = otherSourceLocation.Column;
 					line = otherSourceLocation.Line;
@@ -89,12 +87,12 @@ namespace BooUpdater
 				return null;
 			
 			followedOffset += toBeFollowed.Length;
-			// Skips whitespace so the location points at the next token, or at the end of the
-			// text.
+			// Skips whitespace so the location points at the next token; when only whitespace
+			// follows up to the end of the text, there is none.
 			while (_text.Length > followedOffset && char.IsWhiteSpace (_text[followedOffset]))
 				followedOffset++;
 			
-			return followedOffset <= _text.Length ?
+			return followedOffset < _text.Length ?
 				this.OffsetToSourceLocation (followedOffset) :
 				null;
 		}

@@ -192,7 +192,7 @@ namespace BooUpdater
 			base.OnListLiteralExpression(node);
 			EnsureDocumentInitialized(node);
 			var start = node.Items.Last != null ?
-				new LexicalInfo("", node.LexicalInfo.Line, node.Items.Last.EndSourceLocation.Column) : node.LexicalInfo;
+				new LexicalInfo("", node.Items.Last.EndSourceLocation.Line, node.Items.Last.EndSourceLocation.Column) : node.LexicalInfo;
 			node.EndSourceLocation = doc.FindNext(start, ']');
 		}
 
@@ -453,7 +453,8 @@ namespace BooUpdater
 		{
 			base.OnArrayLiteralExpression(node);
 			HandleArrayAndListLiteralExpression(node, node.Items, ')');
-			this.LexicalInfo = FindPositionAfterClosingParenthesis(this.LexicalInfo);
+			// An empty literal's position is already past its ')'.
+			if (node.Items.Count > 0) this.LexicalInfo = FindPositionAfterClosingParenthesis(this.LexicalInfo);
 		}
 
 		public override void OnListLiteralExpression(ListLiteralExpression node)

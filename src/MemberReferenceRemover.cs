@@ -45,8 +45,8 @@ namespace BooUpdater
 			// The length passed spans from the member name's column to the enclosing invocation's
 			// column, plus one so the end column is included.
 			node.Target.Accept(new MemberReferenceRemoverVisitor(this, node, argumentEndLocation.Column - node.LexicalInfo.Column + 1, varName));
-			// Only the last matching removal in a pass decides whether another round is requested.
-			RequiresMorePasses = removeConfig.ForceUpdateRound;
+			// OR-ed in, so a later removal does not drop an earlier one's request for another round.
+			RequiresMorePasses |= removeConfig.ForceUpdateRound;
 		}
 
 		private SourceLocation EndSourceLocationFor(MemberReferenceExpression node)
@@ -98,7 +98,7 @@ namespace BooUpdater
 			var start = contents.LastIndexOf(statementSeparator);
 			// The separator must be the last thing in the text; anything after it, or no separator
 			// at all, throws rather than cutting the wrong text.
-			if (start == -1 || start + LanguageTraits.StatementSeparator.Length != contents.Length)
+			if (start == -1 || start + statementSeparator.Length != contents.Length)
 				throw new Exception(string.Format("Statement separator not found in '{0}'.", contents));
 			return contents.Substring(0, start);
 		}

@@ -55,7 +55,7 @@ namespace BooUpdater
 			if (replacement == null)
 				return true;
 
-			RequiresMorePasses = replacement.ForceUpdateRound;
+			RequiresMorePasses |= replacement.ForceUpdateRound;
 			string namespaceToImport;
 			if (IsSimpleNameReplacement(node, replacement, out namespaceToImport))
 			{

@@ -36,6 +36,7 @@ namespace BooUpdater
 		{
 			// Reset per invocation so tracking from a previous call cannot leak into this one.
 			lastRemovedIndex = -1;
+			lastArgNotRemoved = null;
 			base.ProcessInvocation(invocation, methodName, removals);
 		}
 

@@ -48,9 +48,9 @@ namespace BooUpdater
 
 			var invocation = node.ParentNode as MethodInvocationExpression;
 
-			// Only bare method references (delegates) are handled here; invocations are processed
-			// in OnMethodInvocationExpression.
-			if (invocation != null)
+			// Only method references that are not called (delegates) are handled here; invocations
+			// are processed in OnMethodInvocationExpression.
+			if (invocation != null && invocation.Target == node)
 				return;
 
 			IMethod resolvedMethod;
@@ -73,9 +73,9 @@ namespace BooUpdater
 				return;
 
 			ProcessInvocation(node, resolvedMethod.Name, updateConfig.Removals);
-			// Overwrites rather than ORs the flag, so the last matching invocation decides whether
-			// another pass runs.
-			RequiresMorePasses = updateConfig.ForceUpdateRound;
+			// OR-ed in, so a later invocation does not drop an earlier one's request for another
+			// pass.
+			RequiresMorePasses |= updateConfig.ForceUpdateRound;
 		}
 
 		private MethodSignatureChangeConfig ConfiguredUpdateFor(Expression node, out IMethod resolvedMethod)

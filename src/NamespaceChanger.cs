@@ -215,7 +215,7 @@ namespace BooUpdater
 		private void ChangeNamespace(Node node, SourceRange rangeToReplace, string replacement, bool forceUpdateRound)
 		{
 			UpdateCollector.Replace(rangeToReplace, replacement, node.LexicalInfo, null);
-			RequiresMorePasses = forceUpdateRound;
+			RequiresMorePasses |= forceUpdateRound;
 			// Marks the file as changed so the current pass is known to have produced edits.
 			Context.State |= APIUpdaterState.SourceFileChangedOnCurrentPass;
 		}

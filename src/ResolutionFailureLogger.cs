@@ -50,7 +50,7 @@ namespace BooUpdater
 
             base.OnMemberReferenceExpression(node);
 
-            LogIfNotObsolete(node.Target);
+            LogIfNotObsolete(node);
         }
 
         void LogIfNotObsolete(Expression exp)

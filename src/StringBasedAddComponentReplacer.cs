@@ -30,7 +30,7 @@ namespace BooUpdater
 
         	// Set before either branch runs, so a matching call always requests another pass when
         	// its configuration asks for one.
-        	RequiresMorePasses = config.ForceUpdateRound;
+        	RequiresMorePasses |= config.ForceUpdateRound;
             if (UpdateResolvedComponentType(node, config))
                 return;
 
@@ -59,10 +59,10 @@ namespace BooUpdater
                 root = root.ParentNode;
             }
 
-            // Generic only when the receiver is itself the generic reference at the start of the
-            // target. In that case "." is appended to the helper name and the receiver argument
-            // becomes this/self instead of moved text.
-            bool isGeneric = potentialCtor.NodeType == NodeType.GenericReferenceExpression && potentialCtor == root && potentialCtor.LexicalInfo == node.Target.LexicalInfo;
+            // Set when no receiver is written: the target is a plain name, or the self that binding
+            // put at the name. In that case "." is appended to the helper name and the receiver
+            // argument becomes this/self instead of moved text.
+            bool isGeneric = (potentialCtor.NodeType == NodeType.ReferenceExpression || potentialCtor.NodeType == NodeType.SelfLiteralExpression) && potentialCtor == root && potentialCtor.LexicalInfo == node.Target.LexicalInfo;
 
             UpdateCollector.Insert(root.SourcePosition(), ScriptUpdatingConstants.RuntimeHelperClass.FullName + (isGeneric ? "." : ""), root.LexicalInfo);
 

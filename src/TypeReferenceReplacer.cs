@@ -65,7 +65,7 @@ namespace BooUpdater
 						         sourcePos.End.SourcePosition()),
 			     upgradeable.Target.TypeQualifiedName.ILToSourceCodeName ().QualifyAsRequired(upgradeable.Target, Imports, Context.CompileUnit),
 			     node.LexicalInfo);
-            RequiresMorePasses = upgradeable.ForceUpdateRound;
+            RequiresMorePasses |= upgradeable.ForceUpdateRound;
         }
 
         void ApplyPotentialTypeReferenceReplacements(Node node)
@@ -95,7 +95,7 @@ namespace BooUpdater
             UpdateCollector.Replace(new APIUpdater.Framework.Core.Replacements.SourceRange (extractor.LexicalInfo.SourcePosition (), node.EndSourceLocation.SourcePosition ()),
             			 upgradeable.Target.TypeQualifiedName.ILToSourceCodeName ().QualifyAsRequired(upgradeable.Target, Imports, Context.CompileUnit),
             			 node.LexicalInfo);
-            RequiresMorePasses = upgradeable.ForceUpdateRound;
+            RequiresMorePasses |= upgradeable.ForceUpdateRound;
         }
 
         static TypeReferenceSpec CheckValueTypeInstantiation (Node node) {

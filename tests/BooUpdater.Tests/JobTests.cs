@@ -87,11 +87,15 @@ namespace BooUpdaterTests
 		[Fact]
 		public void StringBasedAddComponentIsMadeGenericOrRedirected()
 		{
-			var text = Header + "        gameObject.AddComponent(\"Rigidbody\")\n        gameObject.AddComponent(name.Trim())\n";
+			var text = Header + "        gameObject.AddComponent(\"Rigidbody\")\n        gameObject.AddComponent(name.Trim())\n        t = typeof(Rigidbody)\n        GetComponent(t)\n        gameObject.AddComponent((\r\n            name as string).Trim())\n";
 
-			var updated = Update(text, c => c.StringBasedMethodsToReplace.Add(new StringBasedMethodReplacerConfig { Source = Method("UnityEngine.GameObject", "AddComponent", "System.String") }));
+			var updated = Update(text, c =>
+			{
+				c.StringBasedMethodsToReplace.Add(new StringBasedMethodReplacerConfig { Source = Method("UnityEngine.GameObject", "AddComponent", "System.String") });
+				c.StringBasedMethodsToReplace.Add(new StringBasedMethodReplacerConfig { Source = Method("UnityEngine.Component", "GetComponent", "System.Type") });
+			});
 
-			Assert.Equal(Header + "        gameObject.AddComponent[of Rigidbody]()\n        UnityEngine.Internal.APIUpdaterRuntimeHelpers.AddComponent(gameObject, \"Player.boo(6,9)\", name.Trim())\n", updated);
+			Assert.Equal(Header + "        gameObject.AddComponent[of Rigidbody]()\n        UnityEngine.Internal.APIUpdaterRuntimeHelpers.AddComponent(gameObject, \"Player.boo(6,9)\", name.Trim())\n        t = typeof(Rigidbody)\n        UnityEngine.Internal.APIUpdaterRuntimeHelpers.GetComponent(self, \"Player.boo(8,9)\", t)\n        UnityEngine.Internal.APIUpdaterRuntimeHelpers.AddComponent(gameObject, \"Player.boo(9,9)\", (\r\n            name as string).Trim())\n", updated);
 		}
 
 		[Fact]
@@ -105,11 +109,15 @@ namespace BooUpdaterTests
 		[Fact]
 		public void SignatureChangeDeletesPlainArgumentsAndHoistsOthers()
 		{
-			var text = Header + "        transform.Move(1, 2)\n        transform.Move(1, Mathf.Abs(count))\n        transform.Move(1, Fire())\n        transform.Move(1, 0.5)\n        transform.Move(1, name.Length * Mathf.Abs(count))\n        transform.Move(1, (count + 1) * 2)\n        transform.Move(1, count * (count + 2))\n        transform.Move((count + 1), 3)\n        transform.Move(1, count * \"(\".Length)\n        transform.Move(1, cast(single, Mathf.Abs(count)))\n        transform.Move(1, Nothing())\n    def Fire():\n        return 1\n";
+			var text = Header + "        transform.Move(1, 2)\n        transform.Move(1, Mathf.Abs(count))\n        transform.Move(1, Fire())\n        transform.Move(1, 0.5)\n        transform.Move(1, name.Length * Mathf.Abs(count))\n        transform.Move(1, (count + 1) * 2)\n        transform.Move(1, count * (count + 2))\n        transform.Move((count + 1), 3)\n        transform.Move(1, count * \"(\".Length)\n        transform.Move(1, cast(single, Mathf.Abs(count)))\n        transform.Move(1, Nothing())\n        clip.SampleAnimation(gameObject, Fire())\n    def Fire():\n        return 1\n";
 
-			var updated = Update(text, c => c.MethodSignatureChanges.Add(new MethodSignatureChangeConfig { Source = Method("UnityEngine.Transform", "Move", "System.Single", "System.Single"), Removals = new[] { 1 } }));
+			var updated = Update(text, c =>
+			{
+				c.MethodSignatureChanges.Add(new MethodSignatureChangeConfig { Source = Method("UnityEngine.Transform", "Move", "System.Single", "System.Single"), Removals = new[] { 1 } });
+				c.MethodSignatureChanges.Add(new MethodSignatureChangeConfig { Source = Method("UnityEngine.AnimationClip", "SampleAnimation", "UnityEngine.GameObject", "System.Single"), Removals = new[] { 0, 1 } });
+			});
 
-			Assert.Equal(Header + "        transform.Move(1)\n        Move_6_36 = Mathf.Abs(count)\n        transform.Move(1)\n        Move_7_31 = Fire()\n        transform.Move(1)\n        transform.Move(1)\n        Move_9_27 = name.Length * Mathf.Abs(count)\n        transform.Move(1)\n        Move_10_27 = (count + 1) * 2\n        transform.Move(1)\n        Move_11_27 = count * (count + 2)\n        transform.Move(1)\n        transform.Move((count + 1))\n        Move_13_27 = count * \"(\".Length\n        transform.Move(1)\n        Move_14_27 = cast(single, Mathf.Abs(count))\n        transform.Move(1)\n        Move_15_34 = Nothing()\n        transform.Move(1)\n    def Fire():\n        return 1\n", updated);
+			Assert.Equal(Header + "        transform.Move(1)\n        Move_6_36 = Mathf.Abs(count)\n        transform.Move(1)\n        Move_7_31 = Fire()\n        transform.Move(1)\n        transform.Move(1)\n        Move_9_27 = name.Length * Mathf.Abs(count)\n        transform.Move(1)\n        Move_10_27 = (count + 1) * 2\n        transform.Move(1)\n        Move_11_27 = count * (count + 2)\n        transform.Move(1)\n        transform.Move((count + 1))\n        Move_13_27 = count * \"(\".Length\n        transform.Move(1)\n        Move_14_27 = cast(single, Mathf.Abs(count))\n        transform.Move(1)\n        Move_15_34 = Nothing()\n        transform.Move(1)\n        SampleAnimation_16_30 = gameObject\n        SampleAnimation_16_46 = Fire()\n        clip.SampleAnimation()\n    def Fire():\n        return 1\n", updated);
 		}
 
 		[Fact]
@@ -122,6 +130,16 @@ namespace BooUpdaterTests
 			});
 
 			Assert.Equal(Header + "        gameObject.AddComponent[of Widget]()\n", updated);
+
+			updated = Update(Header + "        gameObject.Legacy(count)\n        transform.RotateOld(5)\n        gameObject.AddComponent(\"OldWidget\")\n", c =>
+			{
+				c.MemberReferencesToRemove.Add(new MemberReferenceRemovalConfig { Source = Method("UnityEngine.GameObject", "Legacy", "System.Int32"), ForceUpdateRound = true });
+				c.MemberReferencesToRemove.Add(new MemberReferenceRemovalConfig { Source = Method("UnityEngine.Transform", "RotateOld", "System.Single") });
+				c.StringBasedMethodsToReplace.Add(new StringBasedMethodReplacerConfig { Source = Method("UnityEngine.GameObject", "AddComponent", "System.String") });
+				c.TypesToReplace.Add(new TypeReplacementConfig { Source = "UnityEngine.OldWidget".ParseType(), Target = "UnityEngine.Widget".ParseType() });
+			});
+
+			Assert.Equal(Header + "        Legacy_5_20 = gameObject\n        Legacy_5_27 = count\n        RotateOld_6_19 = transform\n        RotateOld_6_29 = 5\n        gameObject.AddComponent[of Widget]()\n", updated);
 		}
 	}
 }
