@@ -59,7 +59,7 @@ namespace BooUpdater
 			return results;
 		}
 
-		internal BooCompiler CreatAndInitializeCompiler(BooUpdateContext context, IEnumerable<SourceFile> inputs, UpdaterParameters parameters)
+		internal BooCompiler CreateAndInitializeCompiler(BooUpdateContext context, IEnumerable<SourceFile> inputs, UpdaterParameters parameters)
 		{
 			_compiler = CreateCompiler();
 			SetupCompilerParameters(context, parameters);
@@ -79,7 +79,7 @@ namespace BooUpdater
 				Listener = new ConsoleUpdateListener(loggingLevel: LogLevel.Verbose, loggingPrefix: "Script Updater")
 			};
 
-			CreatAndInitializeCompiler(context, inputs, parameters);
+			CreateAndInitializeCompiler(context, inputs, parameters);
 
 			// Source locations are fixed before errors are reported, and the compile unit is
 			// stored even when compiling failed.

@@ -402,7 +402,7 @@ namespace BooUpdater
 			return LastArgumentPositionResolver.Resolve(document, node);
 		}
 
-		SourceLocation EndSourceLocationForTypeName(string unnormalizedName, LexicalInfo comparisonStart, int ofsetFoundColumnBy)
+		SourceLocation EndSourceLocationForTypeName(string unnormalizedName, LexicalInfo comparisonStart, int offsetFoundColumnBy)
 		{
 			var csharpTypeName = unnormalizedName.NormalizedAsCSharpInnerClassName();
 			var lastIndexOfPlus = -1;
@@ -413,7 +413,7 @@ namespace BooUpdater
 			{
 				csharpTypeName = csharpTypeName.Substring(lastIndexOfPlus + 1);
 				var sourceLocation = doc.EndSourceLocationFor(comparisonStart, csharpTypeName);
-				if (sourceLocation != null) return sourceLocation.OffsetedBy( 0, ofsetFoundColumnBy);
+				if (sourceLocation != null) return sourceLocation.OffsetedBy( 0, offsetFoundColumnBy);
 				lastIndexOfPlus = csharpTypeName.IndexOf('.');
 			} while (lastIndexOfPlus != -1);
 			return null;

@@ -59,7 +59,7 @@ namespace BooUpdater
 			string namespaceToImport;
 			if (IsSimpleNameReplacement(node, replacement, out namespaceToImport))
 			{
-				var newName = SimpleNameRaplacementFor(node, replacement);
+				var newName = SimpleNameReplacementFor(node, replacement);
 				var nodeRange = SourceRangeFor(node, replacement);
 				// For a method turned into a property, the range runs through the end of the
 				// invocation, so the call parentheses are dropped as well.
@@ -113,7 +113,7 @@ namespace BooUpdater
 			return containingTypeUpdate != null && replacement.Target.DeclaringType.Matches(containingTypeUpdate.Target);
 		}
 
-		private static string SimpleNameRaplacementFor(MemberReferenceExpression node, MemberReferenceReplacementConfig replacement)
+		private static string SimpleNameReplacementFor(MemberReferenceExpression node, MemberReferenceReplacementConfig replacement)
 		{
 			// A property becoming a method gets "()" appended so it is still called.
 			var parensIfMethod = node.Entity is IProperty && replacement.Target.IsMethod ? "()" : string.Empty;
@@ -165,7 +165,7 @@ namespace BooUpdater
 			var updatedReferenceExpression = ilName.QualifyAsRequired(replacement.Target.DeclaringType, Imports, Context.CompileUnit) + "." + memberName;
 			var extractor = new RootReferenceExtractor();
 			node.Target.Accept(extractor);
-			if (IsExplicityMethodInvocation(node.ParentNode))
+			if (IsExplicitMethodInvocation(node.ParentNode))
 			{
 				if (node.ContainsAnnotation(BooUpdaterAnnotations.SourceLocationFixFailure))
 					return;
@@ -188,7 +188,7 @@ namespace BooUpdater
 			return Configuration.MemberReferencesToReplace.FindMatch(tbf);
 		}
 
-		private bool IsExplicityMethodInvocation(Node node)
+		private bool IsExplicitMethodInvocation(Node node)
 		{
 			var invocation = node as MethodInvocationExpression;
 			if (invocation == null)

@@ -20,7 +20,7 @@ namespace BooUpdater
 	class NamespaceChanger : ReplacingAstVisitor
 	{
 		IList<string> movedFrom = new List<string>();
-		IList<string> seemNamespaces = new List<string>();
+		IList<string> seenNamespaces = new List<string>();
 		/// <summary>
 		/// Never removed, because UnityScript imports these implicitly anyway.
 		/// </summary>
@@ -35,7 +35,7 @@ namespace BooUpdater
 		{
 			// An import is dropped only if a moved type came from it and no other referenced type
 			// still lives in it.
-			if (!movedFrom.Contains(node.Namespace) || seemNamespaces.Contains(node.Namespace) || autoImportedByUnityScript.Contains(node.Namespace))
+			if (!movedFrom.Contains(node.Namespace) || seenNamespaces.Contains(node.Namespace) || autoImportedByUnityScript.Contains(node.Namespace))
 				return;
 
 			UpdateCollector.Remove(node.SourceRange(), node.LexicalInfo, null);
@@ -136,8 +136,8 @@ namespace BooUpdater
 
 					while (type.IsNested) type = type.DeclaringType;
 
-					if (!seemNamespaces.Contains(type.Namespace))
-						seemNamespaces.Add(type.Namespace);
+					if (!seenNamespaces.Contains(type.Namespace))
+						seenNamespaces.Add(type.Namespace);
 					break;
 				case GenericConstructedType genericType:
 					CollectReferencedTypesNameSpaces(genericType.ConstructedInfo.GenericDefinition);

@@ -50,13 +50,13 @@ namespace BooUpdater
 			if (BooUpdater.UpdatingUnityScript) return;
 
 			var updateStartOffset = doc.GetOffset(location.Line, location.Column);
-			string identation = CopyIdententionFromPreviousStatement((BooDocument)doc, updateStartOffset);
-			buffer.Replace("[@BOO-STATEMENT@]", identation);
+			string indentation = CopyIndentationFromPreviousStatement((BooDocument)doc, updateStartOffset);
+			buffer.Replace("[@BOO-STATEMENT@]", indentation);
 			// shift map offsets by the size difference between what was written and what will be written
-			mapper.OffsetLastBy("[@BOO-STATEMENT@]".Length - identation.Length);
+			mapper.OffsetLastBy("[@BOO-STATEMENT@]".Length - indentation.Length);
 		}
 
-		private static string CopyIdententionFromPreviousStatement(BooDocument doc, int startOffset)
+		private static string CopyIndentationFromPreviousStatement(BooDocument doc, int startOffset)
 		{
 			// The indent is the whitespace between the last non-space character before the update
 			// and the update start.
