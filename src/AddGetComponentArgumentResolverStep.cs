@@ -63,14 +63,14 @@ namespace BooUpdater
                 return null;
 
             // Only the first move entry whose source equals the full name is used.
-            var moveException = _moveToNamespace.FirstOrDefault(m => m.Source.QualifiedName == typeName);
+            var moveConfig = _moveToNamespace.FirstOrDefault(m => m.Source.QualifiedName == typeName);
 
-            if (moveException == null) return null;
+            if (moveConfig == null) return null;
 
             // The simple name is moved under the target, so "A.B.Foo" moved to "C" becomes
             // "C.Foo".
             var typeNameBeforeMove = typeName.Substring(typeName.LastIndexOf('.') + 1);
-            return base.NameResolutionService.ResolveQualifiedName(moveException.Target + "." + typeNameBeforeMove);
+            return base.NameResolutionService.ResolveQualifiedName(moveConfig.Target + "." + typeNameBeforeMove);
         }
     }
 }

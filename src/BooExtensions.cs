@@ -135,14 +135,14 @@ namespace BooUpdater
 		static TypeReferenceSpec TypeReferenceSpecFor (TypeDefinition type)
 		{
 			var currentType = type;
-			var fqn = new TypeReferenceSpec (null, currentType.EnclosingNamespace != null ? currentType.EnclosingNamespace.Name : null, currentType.Name);
+			var typeReference = new TypeReferenceSpec (null, currentType.EnclosingNamespace != null ? currentType.EnclosingNamespace.Name : null, currentType.Name);
 			// Like AsTypeReference, only the outermost enclosing type is kept.
 			while (currentType.DeclaringType != null && currentType.DeclaringType.Entity.EntityType == EntityType.Type) {
 				currentType = currentType.DeclaringType;
-				fqn.DeclaringType = new TypeReferenceSpec (null, currentType.EnclosingNamespace != null ? currentType.EnclosingNamespace.Name : null, currentType.Name);
+				typeReference.DeclaringType = new TypeReferenceSpec (null, currentType.EnclosingNamespace != null ? currentType.EnclosingNamespace.Name : null, currentType.Name);
 			}
 			
-			return fqn;
+			return typeReference;
 		}
 
 		

@@ -313,21 +313,21 @@ namespace BooUpdater
 			// shifted by the same distance.
 			if (doc[offset] == '(')
 			{
-				var exprBy = doc.FirstNonSpaceBefore(offset - 1) - (valueType.ActualType.Name.Length - 1);
-				col = col - (offset - exprBy);
-				offset = exprBy;
+				var nameStart = doc.FirstNonSpaceBefore(offset - 1) - (valueType.ActualType.Name.Length - 1);
+				col = col - (offset - nameStart);
+				offset = nameStart;
 			}
 			var rawReferencePosition = offset;
 			var fullName = valueType.ActualType.FullName.NormalizedAsCSharpInnerClassName();
-			var lastDotBySlash = fullName.LastIndexOf('.');
+			var lastDot = fullName.LastIndexOf('.');
 			// Each dot in the text before the name steps back over one more segment of the full
 			// name, measured between dots in the normalized full name. For "A.B.C", the first step
 			// moves back by the length of "B." and the next by the length of "A.".
 			while (offset > 0 && doc[offset - 1] == '.')
 			{
-				var tmp = fullName.LastIndexOf('.', lastDotBySlash - 1);
-				offset = offset - (lastDotBySlash - tmp);
-				lastDotBySlash = tmp;
+				var previousDot = fullName.LastIndexOf('.', lastDot - 1);
+				offset = offset - (lastDot - previousDot);
+				lastDot = previousDot;
 			}
 			// The start column is moved left by the total distance the offset moved back over the
 			// qualifier. The end is still computed from the unqualified column plus the short type
@@ -405,17 +405,17 @@ namespace BooUpdater
 		SourceLocation EndSourceLocationForTypeName(string unnormalizedName, LexicalInfo comparisonStart, int offsetFoundColumnBy)
 		{
 			var csharpTypeName = unnormalizedName.NormalizedAsCSharpInnerClassName();
-			var lastIndexOfPlus = -1;
+			var firstDot = -1;
 			// The search tries the full name first, then drops one leading dotted segment per
 			// pass. "A.B.C" tries "A.B.C", then "B.C", then "C", so a partly qualified name in the
 			// source still matches. It returns null only after the bare name fails too.
 			do
 			{
-				csharpTypeName = csharpTypeName.Substring(lastIndexOfPlus + 1);
+				csharpTypeName = csharpTypeName.Substring(firstDot + 1);
 				var sourceLocation = doc.EndSourceLocationFor(comparisonStart, csharpTypeName);
 				if (sourceLocation != null) return sourceLocation.OffsetedBy( 0, offsetFoundColumnBy);
-				lastIndexOfPlus = csharpTypeName.IndexOf('.');
-			} while (lastIndexOfPlus != -1);
+				firstDot = csharpTypeName.IndexOf('.');
+			} while (firstDot != -1);
 			return null;
 		}
 	}

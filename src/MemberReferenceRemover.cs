@@ -40,16 +40,16 @@ namespace BooUpdater
 
 			ExpandArgumentsAsNeeded(node);
 			LanguageTraits.WrapStatementsInBlockIfNeeded(node, UpdateCollector);
-			var argumentEndLocation = EndSourceLocationFor(node);
+			var invocationLocation = InvocationLocationFor(node);
 			var varName = UniqueNameProvider.Instance.MakeName(node.Name, node.LexicalInfo.Line, node.LexicalInfo.Column);
 			// The length passed spans from the member name's column to the enclosing invocation's
 			// column, plus one so the end column is included.
-			node.Target.Accept(new MemberReferenceRemoverVisitor(this, node, argumentEndLocation.Column - node.LexicalInfo.Column + 1, varName));
+			node.Target.Accept(new MemberReferenceRemoverVisitor(this, node, invocationLocation.Column - node.LexicalInfo.Column + 1, varName));
 			// OR-ed in, so a later removal does not drop an earlier one's request for another round.
 			RequiresMorePasses |= removeConfig.ForceUpdateRound;
 		}
 
-		private SourceLocation EndSourceLocationFor(MemberReferenceExpression node)
+		private SourceLocation InvocationLocationFor(MemberReferenceExpression node)
 		{
 			// Assumes the member reference is the target of an invocation; any other parent throws
 			// an invalid cast here.

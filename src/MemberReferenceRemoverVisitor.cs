@@ -61,10 +61,10 @@ namespace BooUpdater
 
 		private void RemoveReferenceExpressionAsTargetOfRemovedMember(ReferenceExpression node, Node rootAnchor)
 		{
-			var projectCtorInvocation = node.FindParent<MethodInvocationExpression>();
+			var invocation = node.FindParent<MethodInvocationExpression>();
 			// With no arguments nothing is left of the statement, so an empty statement is put in
 			// its place to keep the source valid.
-			var suffix = projectCtorInvocation.Arguments.Count == 0 ? remover.LanguageTraits.EmptyStatement : string.Empty;
+			var suffix = invocation.Arguments.Count == 0 ? remover.LanguageTraits.EmptyStatement : string.Empty;
 			var rootReference = rootAnchor.FindExpressionRoot();
 			// The range runs from the expression root to the end of the member name on the root's
 			// line.

@@ -183,9 +183,9 @@ namespace BooUpdater
 			}
 		}
 
-		protected virtual MemberReferenceReplacementConfig ConfigFor(MemberReferenceSpec tbf)
+		protected virtual MemberReferenceReplacementConfig ConfigFor(MemberReferenceSpec memberReference)
 		{
-			return Configuration.MemberReferencesToReplace.FindMatch(tbf);
+			return Configuration.MemberReferencesToReplace.FindMatch(memberReference);
 		}
 
 		private bool IsExplicitMethodInvocation(Node node)

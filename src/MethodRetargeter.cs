@@ -16,9 +16,9 @@ namespace BooUpdater
 	{
 		public MethodRetargeter(BooUpdateContext context) : base(context) { }
 
-		protected override MemberReferenceReplacementConfig ConfigFor(MemberReferenceSpec tbf)
+		protected override MemberReferenceReplacementConfig ConfigFor(MemberReferenceSpec memberReference)
 		{
-			return Configuration.MethodRetargets.SingleOrDefault(candidate => candidate.Source.Matches(tbf));
+			return Configuration.MethodRetargets.SingleOrDefault(candidate => candidate.Source.Matches(memberReference));
 		}
 
 		protected override void ApplyReplacement(MemberReferenceExpression node, MemberReferenceReplacementConfig replacement)

@@ -123,11 +123,11 @@ namespace BooUpdater
 				return;
 			}
 
-			Expression firstArg = Argument(argIndex);
-			Expression secondArg = PreviousArgument(argIndex);
+			Expression argument = Argument(argIndex);
+			Expression previousArgument = PreviousArgument(argIndex);
 
-			SourceLocation argsStart = secondArg.EndSourceLocation.OffsetedBy(0, 1);
-			LexicalInfo argsEnd = firstArg.FindExpressionRoot().LexicalInfo.OffsetedBy(0, -1); // parens already exist
+			SourceLocation argsStart = previousArgument.EndSourceLocation.OffsetedBy(0, 1);
+			LexicalInfo argsEnd = argument.FindExpressionRoot().LexicalInfo.OffsetedBy(0, -1); // parens already exist
 
 			// In a run of adjacent removals the new closing parenthesis goes right after the last
 			// kept argument, spanning every removed one.

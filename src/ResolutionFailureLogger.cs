@@ -85,9 +85,9 @@ namespace BooUpdater
 
         static MemberInfo MemberInfoForExternalType(IEntity entity)
         {
-            var self = entity as Boo.Lang.Compiler.TypeSystem.Reflection.ExternalType;
+            var externalType = entity as Boo.Lang.Compiler.TypeSystem.Reflection.ExternalType;
 
-            return self != null ? self.ActualType : null;
+            return externalType != null ? externalType.ActualType : null;
         }
     }
 }

@@ -62,11 +62,11 @@ namespace BooUpdater
             // Set when no receiver is written: the target is a plain name, or the self that binding
             // put at the name. In that case "." is appended to the helper name and the receiver
             // argument becomes this/self instead of moved text.
-            bool isGeneric = (potentialCtor.NodeType == NodeType.ReferenceExpression || potentialCtor.NodeType == NodeType.SelfLiteralExpression) && potentialCtor == root && potentialCtor.LexicalInfo == node.Target.LexicalInfo;
+            bool receiverIsImplicit = (potentialCtor.NodeType == NodeType.ReferenceExpression || potentialCtor.NodeType == NodeType.SelfLiteralExpression) && potentialCtor == root && potentialCtor.LexicalInfo == node.Target.LexicalInfo;
 
-            UpdateCollector.Insert(root.SourcePosition(), ScriptUpdatingConstants.RuntimeHelperClass.FullName + (isGeneric ? "." : ""), root.LexicalInfo);
+            UpdateCollector.Insert(root.SourcePosition(), ScriptUpdatingConstants.RuntimeHelperClass.FullName + (receiverIsImplicit ? "." : ""), root.LexicalInfo);
 
-            if (isGeneric)
+            if (receiverIsImplicit)
             {
                 UpdateCollector.Insert(arg.FindExpressionRoot().SourcePosition(), BooUpdater.UpdatingUnityScript ? "this" : "self", arg.LexicalInfo);
             }

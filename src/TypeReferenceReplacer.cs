@@ -99,12 +99,12 @@ namespace BooUpdater
         }
 
         static TypeReferenceSpec CheckValueTypeInstantiation (Node node) {
-            ExternalType @enum = node.ValueTypeInstantiation ();
+            ExternalType valueType = node.ValueTypeInstantiation ();
 
-            if (@enum == null)
+            if (valueType == null)
                 return null;
 
-            return @enum.AsReferenceSpec();
+            return valueType.AsReferenceSpec();
         }
         
 	}
