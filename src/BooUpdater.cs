@@ -54,9 +54,7 @@ namespace BooUpdater
 
 			// Steps only record edits in the collector; the source text changes here, after every
 			// step has visited the tree.
-			var results = context.Collector.ApplyOn(sources);
-
-			return results;
+			return context.Collector.ApplyOn(sources);
 		}
 
 		internal BooCompiler CreateAndInitializeCompiler(BooUpdateContext context, IEnumerable<SourceFile> inputs, UpdaterParameters parameters)
@@ -228,9 +226,7 @@ namespace BooUpdater
 
 		IEnumerable<ReplacingAstVisitor> CreatePipeline(BooUpdateContext context)
 		{
-			var pipeline = UpdatingPipeline(context).ToArray();
-
-			return PostProcessPipeline(pipeline, context);
+			return PostProcessPipeline(UpdatingPipeline(context).ToArray(), context);
 		}
 
 	}

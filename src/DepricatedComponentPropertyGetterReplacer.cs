@@ -26,9 +26,8 @@ namespace BooUpdater
 
             if (config == null) return;
 
-            // The cast assumes the node is a ReferenceExpression; the replaced range covers only
-            // the member name, using length minus one.
-            var lengthToReplace = ((ReferenceExpression)node).Name.Length;
+            // The replaced range covers only the member name, using length minus one.
+            var lengthToReplace = node.Name.Length;
             UpdateCollector.Replace(
                 node.LexicalInfo.SourceRangeWithLength(lengthToReplace - 1),
                 ReplacementMethodCallFor(config.PropertyType, node.ExpressionType),

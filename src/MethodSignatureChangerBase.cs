@@ -92,8 +92,7 @@ namespace BooUpdater
 		protected virtual void ProcessInvocation(MethodInvocationExpression invocation, string methodName,
 		                                         IEnumerable<int> removals)
 		{
-			var startAt = Utils.StartIndexForSequentialArgumentsRemoval(invocation.Arguments.Count, removals);
-			RemovingAllArgsStartingAt = startAt;
+			RemovingAllArgsStartingAt = Utils.StartIndexForSequentialArgumentsRemoval(invocation.Arguments.Count, removals);
 			Invocation = invocation;
 
 			// Done before any removal so statements inserted ahead of the invocation stay inside a
@@ -160,8 +159,7 @@ namespace BooUpdater
 
 		protected static LexicalInfo FindExpressionStart(Node node)
 		{
-			Node exprRoot = node.FindExpressionRoot();
-			return exprRoot.LexicalInfo;
+			return node.FindExpressionRoot().LexicalInfo;
 		}
 
 		protected string VariableNameFor(string methodName, Expression argument)
