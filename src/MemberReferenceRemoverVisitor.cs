@@ -29,7 +29,7 @@ namespace BooUpdater
 			var extractor = new RootReferenceExtractor();
 			node.Target.Accept(extractor);
 			// The member text is taken to begin one column before the parent node.
-			RemoveMemberAndAssignTargetToLocalVar(node.LexicalInfo.AtColumn(extractor.LexicalInfo.Column - remover.LanguageTraits.ArtificialAstNodeLength(node)), node.ParentNode.LexicalInfo.OffsetedBy(0, -1));
+			RemoveMemberAndAssignTargetToLocalVar(node.LexicalInfo.AtColumn(extractor.LexicalInfo.Column - remover.LanguageTraits.ArtificialAstNodeLength(node)), node.ParentNode.LexicalInfo.OffsetedBy(0, -MEMBER_REFERENCE_SEPARATOR_LENGTH));
 		}
 
 		public override void OnMemberReferenceExpression(MemberReferenceExpression node)
@@ -83,7 +83,7 @@ namespace BooUpdater
 
 		private void OnCastExpressionInternal(Expression node)
 		{
-			RemoveMemberAndAssignTargetToLocalVar(node.LexicalInfo, node.ParentNode.LexicalInfo.OffsetedBy(0, -1));
+			RemoveMemberAndAssignTargetToLocalVar(node.LexicalInfo, node.ParentNode.LexicalInfo.OffsetedBy(0, -MEMBER_REFERENCE_SEPARATOR_LENGTH));
 		}
 
 		private void RemoveMemberAndAssignTargetToLocalVar(Boo.Lang.Compiler.Ast.LexicalInfo targetExpressionStartLocation, Boo.Lang.Compiler.Ast.LexicalInfo memberStartLocation)

@@ -51,9 +51,9 @@ namespace BooUpdater
 
 			var updateStartOffset = doc.GetOffset(location.Line, location.Column);
 			string indentation = CopyIndentationFromPreviousStatement((BooDocument)doc, updateStartOffset);
-			buffer.Replace("[@BOO-STATEMENT@]", indentation);
+			buffer.Replace(BooBasedLanguageTraits.Instance.StatementSeparator, indentation);
 			// shift map offsets by the size difference between what was written and what will be written
-			mapper.OffsetLastBy("[@BOO-STATEMENT@]".Length - indentation.Length);
+			mapper.OffsetLastBy(BooBasedLanguageTraits.Instance.StatementSeparator.Length - indentation.Length);
 		}
 
 		private static string CopyIndentationFromPreviousStatement(BooDocument doc, int startOffset)
